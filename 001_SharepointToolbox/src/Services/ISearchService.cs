@@ -1,0 +1,21 @@
+using Microsoft.SharePoint.Client;
+using SharepointToolbox.Core.Models;
+
+namespace SharepointToolbox.Services;
+
+/// <summary>
+/// File search service: searches a SharePoint site for files matching
+/// a SearchOptions instance and returns the SearchResult list.
+/// </summary>
+public interface ISearchService
+{
+    /// <summary>
+    /// Async search, reporting progress and honoring the CancellationToken.
+    /// Returns the materialized SearchResult list.
+    /// </summary>
+    Task<IReadOnlyList<SearchResult>> SearchFilesAsync(
+        ClientContext ctx,
+        SearchOptions options,
+        IProgress<OperationProgress> progress,
+        CancellationToken ct);
+}

@@ -1,0 +1,23 @@
+using Microsoft.SharePoint.Client;
+using SharepointToolbox.Core.Models;
+
+namespace SharepointToolbox.Services;
+
+/// <summary>
+/// Storage scan service: collects the storage use of a site's libraries
+/// and folders as StorageNode results, reporting progress and honoring
+/// the CancellationToken.
+/// </summary>
+public interface IStorageService
+{
+    /// <summary>
+    /// Returns the StorageNode results for the libraries and folders selected by
+    /// StorageScanOptions, reporting progress as the scan goes and stopping when the
+    /// CancellationToken is cancelled.
+    /// </summary>
+    Task<IReadOnlyList<StorageNode>> CollectStorageAsync(
+        ClientContext ctx,
+        StorageScanOptions options,
+        IProgress<OperationProgress> progress,
+        CancellationToken ct);
+}

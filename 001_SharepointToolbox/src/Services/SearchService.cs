@@ -1,0 +1,154 @@
+using System.Globalization;
+using Microsoft.SharePoint.Client.Search.Query;
+using SharepointToolbox.Core.Helpers;
+using SharepointToolbox.Core.Models;
+using SharepointToolbox.Localization;
+
+namespace SharepointToolbox.Services;
+
+public class SearchService : ISearchService
+{
+    /// <summary>
+    /// Runs a single query of at most 500 rows with no paging, so later matches are not returned.
+    /// Other failures are wrapped in ApplicationException with a localized message; cancellation
+    /// passes through.
+    /// </summary>
+    public async Task<IReadOnlyList<SearchResult>> SearchFilesAsync(
+        Microsoft.SharePoint.Client.ClientContext ctx,
+        SearchOptions options,
+        IProgress<OperationProgress>? progress,
+        CancellationToken ct)
+    {
+        try
+        {
+            var kql = BuildKql(options);
+            var query = new KeywordQuery(ctx)
+            {
+                QueryText = kql,
+                RowLimit = 500,
+                SelectProperties =
+                {
+                    "Title",
+                    "Path",
+                    "FileRef",
+                    "SiteTitle",
+                    "LibraryName",
+                    "FileExtension",
+                    "Author",
+                    "ModifiedBy",
+                    "Modified",
+                    "Created",
+                    "Size",
+                    "ViewsLifetime",
+                    "ViewsLastWeek"
+                }
+            };
+
+            var executor = new SearchExecutor(ctx);
+            var queryResult = executor.ExecuteQuery(query);
+            await ctx.ExecuteQueryAsync();
+
+            var results = new List<SearchResult>();
+
+            // Only the RelevantResults table is used; without it the result is empty.
+            var resultTable = queryResult.Value.FirstOrDefault(t => t.TableType == KnownTableTypes.RelevantResults);
+            if (resultTable == null)
+                return results;
+
+            // total is the RowCount of this one result page and drives the progress ratio.
+            var total = resultTable.RowCount;
+            var index = 0;
+
+            foreach (var row in resultTable.ResultRows)
+            {
+                ct.ThrowIfCancellationRequested();
+                index++;
+
+                var result = new SearchResult
+                {
+                    FileName = GetSearchValueString(row, "Title"),
+                    Path = GetSearchValueString(row, "Path") ?? GetSearchValueString(row, "FileRef") ?? string.Empty,
+                    SiteTitle = GetSearchValueString(row, "SiteTitle") ?? string.Empty,
+                    LibraryName = GetSearchValueString(row, "LibraryName") ?? string.Empty,
+                    FileExtension = GetSearchValueString(row, "FileExtension") ?? string.Empty,
+                    Author = GetSearchValueString(row, "Author") ?? GetSearchValueString(row, "ModifiedBy") ?? string.Empty,
+                    ModifiedBy = GetSearchValueString(row, "ModifiedBy") ?? string.Empty,
+                    Modified = GetSearchValueDateTime(row, "Modified") ?? DateTime.MinValue,
+                    Created = GetSearchValueDateTime(row, "Created") ?? DateTime.MinValue,
+                    Size = GetSearchValueLong(row, "Size"),
+                    Version = string.Empty // Would need REST API call per item
+                };
+
+                results.Add(result);
+
+                progress?.Report(new OperationProgress(
+                    Loading: index,
+                    Total: total,
+                    Message: $"{LocalizationService.SearchProgress(index, total)}"));
+            }
+
+            return results;
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            throw new ApplicationException($"{LocalizationService.SearchError(ex.Message)}", ex);
+        }
+    }
+
+    /// <summary>
+    /// Raw KQL is used only when UseRawKql is set and the text is not blank; otherwise the base is
+    /// FileName or empty. For example, extensions ".pdf" and "docx" give FileExtension:(pdf OR
+    /// docx).
+    /// </summary>
+    internal static string BuildKql(SearchOptions opts)
+    {
+        var baseKql = opts.UseRawKql && !string.IsNullOrWhiteSpace(opts.RawKql)
+            ? opts.RawKql
+            : opts.FileName ?? string.Empty;
+
+        var filters = new Dictionary<string, string?>();
+
+        if (opts.FileExtensions?.Length > 0)
+            filters["FileExtension"] = "(" + string.Join(" OR ", opts.FileExtensions.Select(e => e.TrimStart('.'))) + ")";
+
+        if (opts.ModifiedAfter is not null || opts.ModifiedBefore is not null)
+            filters["Modified"] = $"{(opts.ModifiedAfter ?? DateTime.MinValue).ToString("yyyy-MM-dd")}..{(opts.ModifiedBefore ?? DateTime.MaxValue).ToString("yyyy-MM-dd")}";
+
+        if ((opts.MinSizeKb is not null && opts.MinSizeKb > 0) || (opts.MaxSizeKb is not null && opts.MaxSizeKb > 0))
+            filters["Size"] = $"{(opts.MinSizeKb > 0 ? opts.MinSizeKb.Value * 1024L : 0L)}..{(opts.MaxSizeKb > 0 ? opts.MaxSizeKb.Value * 1024L : long.MaxValue)}";
+
+        return filters.Count == 0 ? baseKql : SearchKqlHelper.AppendRefiners(baseKql, filters);
+    }
+
+    /// <summary>
+    /// A missing or unparsable value gives 0.
+    /// </summary>
+    internal static long GetSearchValueLong(IDictionary<string, object> row, string key) =>
+        row.TryGetValue(key, out var v) && long.TryParse(v?.ToString(), out var n) ? n : 0L;
+
+    internal static string? GetSearchValueString(IDictionary<string, object> row, string key)
+    {
+        if (!row.TryGetValue(key, out var v))
+            return null;
+
+        return v switch
+        {
+            null => null,
+            string s => s,
+            _ => v.ToString()
+        };
+    }
+
+    internal static DateTime? GetSearchValueDateTime(IDictionary<string, object> row, string key)
+    {
+        if (!row.TryGetValue(key, out var v))
+            return null;
+
+        return v switch
+        {
+            DateTime dt => dt,
+            string s when DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed) => parsed,
+            _ => null
+        };
+    }
+}

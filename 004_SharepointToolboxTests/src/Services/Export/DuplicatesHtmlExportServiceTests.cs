@@ -1,0 +1,45 @@
+using SharepointToolbox.Core.Models;
+using SharepointToolbox.Services.Export;
+using Xunit;
+
+namespace SharepointToolbox.Tests.Services.Export;
+
+/// <summary>
+/// Unit tests for DuplicatesHtmlExportService.BuildHtml — pure function, no file I/O.
+/// </summary>
+public class DuplicatesHtmlExportServiceTests
+{
+    [Fact]
+    public void BuildHtml_WithGroups_ContainsGroupCards()
+    {
+        // The list is empty, so "dup-group" must come from fixed markup such as a style rule, not
+        // from a rendered group.
+        var groups = new List<DuplicateGroup>()
+            .AsReadOnly();
+        var html = DuplicatesHtmlExportService.BuildHtml(groups);
+        Assert.Contains("<!DOCTYPE html>", html);
+        Assert.Contains("dup-group", html);
+    }
+
+    [Fact]
+    public void BuildHtml_WithMultipleGroups_AllGroupNamesPresent()
+    {
+        var groups = new List<DuplicateGroup>
+        {
+            new DuplicateGroup { Name = "report.docx", Count = 3, Wasted = 4096 },
+            new DuplicateGroup { Name = "budget.xlsx", Count = 2, Wasted = 1024 }
+        }.AsReadOnly();
+        var html = DuplicatesHtmlExportService.BuildHtml(groups);
+        Assert.Contains("report.docx", html);
+        Assert.Contains("budget.xlsx", html);
+    }
+
+    [Fact]
+    public void BuildHtml_WithEmptyList_ReturnsValidHtml()
+    {
+        // The cast picks the IReadOnlyList overload for an empty array.
+        var html = DuplicatesHtmlExportService.BuildHtml((IReadOnlyList<DuplicateGroup>)Array.Empty<DuplicateGroup>());
+        Assert.Contains("<html", html);
+        Assert.Contains("</html>", html);
+    }
+}

@@ -1,0 +1,61 @@
+using SharepointToolbox.Core.Models;
+using SharepointToolbox.Services.Export;
+using Xunit;
+
+namespace SharepointToolbox.Tests.Services.Export;
+
+/// <summary>
+/// Unit tests for StorageHtmlExportService.BuildHtml — pure function, no file I/O.
+/// </summary>
+public class StorageHtmlExportServiceTests
+{
+    [Fact]
+    public void BuildHtml_WithNodes_ContainsToggleJs()
+    {
+        var roots = new List<StorageNode>
+        {
+            new StorageNode
+            {
+                Name = "Test Site",
+                SiteTitle = "Test Site",
+                LibraryTitle = "",
+                VersionSizeBytes = 512,
+                Children = new List<StorageNode>(),
+            }
+        };
+
+        // Treemap output is off so only the library table and its toggle script are exercised.
+        var html = StorageHtmlExportService.BuildHtml(roots, "Test Site", includeTreemap: false);
+        Assert.Contains("<!DOCTYPE html>", html);
+        // "toggleLib" is the script function name that expands library rows.
+        Assert.Contains("toggleLib", html);
+        Assert.Contains("Test Site", html);
+    }
+
+    [Fact]
+    public void BuildHtml_WithEmptyList_ReturnsValidHtml()
+    {
+        // The cast selects the IReadOnlyList parameter for an empty array.
+        var html = StorageHtmlExportService.BuildHtml(
+            (IReadOnlyList<StorageNode>)Array.Empty<StorageNode>(),
+            "Empty Site",
+            includeTreemap: false);
+        Assert.Contains("<html", html);
+        Assert.Contains("</html>", html);
+    }
+
+    [Fact]
+    public void BuildHtml_WithMultipleLibraries_EachLibraryAppearsInOutput()
+    {
+        var roots = new List<StorageNode>
+        {
+            new StorageNode { Name = "Lib1", SiteTitle = "S", LibraryTitle = "Lib1", VersionSizeBytes = 100, Children = new List<StorageNode>() },
+            new StorageNode { Name = "Lib2", SiteTitle = "S", LibraryTitle = "Lib2", VersionSizeBytes = 200, Children = new List<StorageNode>() },
+        };
+
+        // The third argument is includeTreemap, passed positionally.
+        var html = StorageHtmlExportService.BuildHtml(roots, "S", false);
+        Assert.Contains("Lib1", html);
+        Assert.Contains("Lib2", html);
+    }
+}
