@@ -139,7 +139,7 @@ public class DuplicatesService : IDuplicatesService
                     });
                 }
 
-                progress?.Report(new OperationProgress(Loading: startCount + items.Count, Total: 0,
+                progress?.Report(new OperationProgress(Current: startCount + items.Count, Total: 0,
                     Message: $"Scanning list items ({list.Title})..."));
 
                 // A null position means the last page has been read. Otherwise it is fed back into
@@ -210,7 +210,7 @@ public class DuplicatesService : IDuplicatesService
                 });
             }
 
-            progress?.Report(new OperationProgress(Loading: startCount + items.Count, Total: 0,
+            progress?.Report(new OperationProgress(Current: startCount + items.Count, Total: 0,
                 Message: "Scanning search index..."));
 
             // A page shorter than ROW_LIMIT is taken as the last one. A full page triggers another

@@ -44,7 +44,7 @@ public partial class PermissionsService : IPermissionsService
             {
                 ct.ThrowIfCancellationRequested();
                 scanned++;
-                progress?.Report(new OperationProgress(Loading: scanned, Total: total, Message: $"Scanning lists ({scanned}/{total})..."));
+                progress?.Report(new OperationProgress(Current: scanned, Total: total, Message: $"Scanning lists ({scanned}/{total})..."));
 
                 // Lists that inherit permissions are skipped unless ReadAllPermissions is set.
                 if (list.HasUniqueRoleAssignments || options.ReadAllPermissions)

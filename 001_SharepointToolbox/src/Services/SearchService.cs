@@ -82,7 +82,7 @@ public class SearchService : ISearchService
                 results.Add(result);
 
                 progress?.Report(new OperationProgress(
-                    Loading: index,
+                    Current: index,
                     Total: total,
                     Message: $"{LocalizationService.SearchProgress(index, total)}"));
             }

@@ -1,5 +1,7 @@
 using System.IO;
+#if WPF
 using System.Windows.Controls;
+#endif
 using Serilog;
 using SharepointToolbox.Helpers;
 using Xunit;
@@ -54,6 +56,7 @@ public class LoggingIntegrationTests : IDisposable
         }
     }
 
+#if WPF
     [Fact]
     public void LogPanelSink_CanBeInstantiated_WithRichTextBox()
     {
@@ -64,6 +67,7 @@ public class LoggingIntegrationTests : IDisposable
 
         Assert.NotNull(sink);
     }
+#endif
 
     public void Dispose()
     {

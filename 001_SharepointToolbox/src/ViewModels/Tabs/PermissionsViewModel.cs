@@ -150,8 +150,8 @@ public partial class PermissionsViewModel : FeatureViewModelBase
                 // idx is declared in the for statement, so the lambda sees a later value if it
                 // runs after idx changes.
                 var siteProgress = new Progress<OperationProgress>(p =>
-                    progress.Report(p with { StatusText =
-                        $"[{idx + 1}/{siteCount}] {siteInfo.Title} -- {(p.StatusText ?? Loc["status.processing"])}" }));
+                    progress.Report(p with { Message =
+                        $"[{idx + 1}/{siteCount}] {siteInfo.Title} -- {(p.Message ?? Loc["status.processing"])}" }));
 
                 Result<IReadOnlyList<PermissionEntry>> scanResult;
                 if (ScanFolders)

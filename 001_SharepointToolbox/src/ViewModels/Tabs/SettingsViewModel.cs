@@ -26,13 +26,30 @@ public class SettingsViewModel : FeatureViewModelBase
 
     public RelayCommand BrowseFolderCommand { get; }
 
+    public SettingsViewModel()
+    {
+        BrowseFolderCommand = new RelayCommand(BrowseFolder);
+    }
+
+    /// <summary>
+    /// The chosen folder is shown at once and saved through TrackLocal.
+    /// </summary>
+    private void BrowseFolder()
+    {
+        var dialog = new OpenFolderDialog { InitialDirectory = DataFolder };
+        if (dialog.ShowDialog() != true)
+            return;
+        DataFolder = dialog.FolderName;
+        TrackLocal(() => new SettingsService().SetDataFolderAsync(DataFolder),
+            Loc.FormatString("settings.datafolder.changed", DataFolder), nameof(DataFolder));
+    }
+
     public async Task LoadAsync()
     {
         var settings = new SettingsService();
         var s = await settings.GetSettingsAsync();
-        // An unset data folder is shown as the app base directory, the same fallback
-        // ProfileService uses.
-        DataFolder = s.DataFolder ?? AppContext.BaseDirectory;
+        // An unset data folder is shown as the folder it resolves to.
+        DataFolder = DataFolderResolver.Resolve(s.DataFolder);
     }
 
     /// <summary>
