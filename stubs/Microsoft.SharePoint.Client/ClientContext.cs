@@ -2,6 +2,7 @@
 // namespaces its files use, working on the SharePoint stand-in's tenant file (Tenant.cs).
 using System.Collections;
 using System.Linq.Expressions;
+using System.Net;
 
 namespace Microsoft.SharePoint.Client;
 
@@ -23,13 +24,24 @@ public class ClientRuntimeContext : IDisposable
 
     internal TenantData Tenant { get; }
 
+    /// <summary>Raised before each request; the caller adds its bearer token to the headers.</summary>
+    public event EventHandler<WebRequestEventArgs>? ExecutingWebRequest;
+
+    protected virtual void OnExecutingWebRequest(WebRequestEventArgs args) => ExecutingWebRequest?.Invoke(this, args);
+
     public void Load<T>(T clientObject, params Expression<Func<T, object>>[] retrievals) where T : ClientObject =>
         pending.Add(clientObject.Retrieve);
 
     internal void Enqueue(Action action) => pending.Add(action);
 
+    /// <summary>The stand-in refuses a request that carries no bearer token.</summary>
     public virtual void ExecuteQuery()
     {
+        var request = new WebRequestEventArgs();
+        OnExecutingWebRequest(request);
+        if (request.WebRequestExecutor.RequestHeaders[HttpRequestHeader.Authorization] is not { Length: > 7 } authorization ||
+            !authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+            throw new ClientRequestException("The remote server returned an error: (401) Unauthorized.");
         var batch = pending.ToList();
         pending.Clear();
         foreach (var action in batch)
@@ -56,6 +68,16 @@ public class ClientContext : ClientRuntimeContext
 
     private WebData FindWeb() => Tenant.FindWeb(Url) ??
         throw new ClientRequestException($"The remote server returned an error: (404) Not Found. {Url}");
+}
+
+public sealed class WebRequestEventArgs : EventArgs
+{
+    public WebRequestExecutor WebRequestExecutor { get; } = new();
+}
+
+public sealed class WebRequestExecutor
+{
+    public WebHeaderCollection RequestHeaders { get; } = new();
 }
 
 public abstract class ClientObject

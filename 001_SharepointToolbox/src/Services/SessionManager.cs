@@ -4,7 +4,7 @@ using SharepointToolbox.Authentication;
 using SharepointToolbox.Core.Models;
 using SharepointToolbox.Localization;
 
-namespace SharepointToolbox.Services;
+namespace SharepointToolbox.Services.Auth;
 
 public class SessionManager : ISessionManager
 {
@@ -12,6 +12,18 @@ public class SessionManager : ISessionManager
     /// Sessions are keyed by tenant URL, compared without regard to case.
     /// </summary>
     private readonly Dictionary<string, TenantEntry> _sessions = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>
+    /// Signs in to the tenant interactively with the given app; both are required.
+    /// </summary>
+    public Task<Microsoft.SharePoint.Client.ClientContext> GetOrCreateContextAsync(string tenantUrl, string clientId, CancellationToken ct = default)
+    {
+        if (string.IsNullOrEmpty(tenantUrl))
+            throw new ArgumentException("A tenant URL is required.", nameof(tenantUrl));
+        if (string.IsNullOrEmpty(clientId))
+            throw new ArgumentException("A client id is required.", nameof(clientId));
+        return GetOrCreateContextAsync(new TenantProfile { TenantUrl = tenantUrl.TrimEnd('/'), ClientId = clientId }, ct);
+    }
 
     public async Task<Microsoft.SharePoint.Client.ClientContext> GetOrCreateContextAsync(
         TenantProfile profile,
@@ -66,14 +78,14 @@ public class SessionManager : ISessionManager
 
     public bool IsAuthenticated(string tenantUrl)
     {
-        return _sessions.TryGetValue(tenantUrl, out var entry) && !entry.IsExpired();
+        return _sessions.TryGetValue(tenantUrl.TrimEnd('/'), out var entry) && !entry.IsExpired();
     }
 
     public async Task ClearSessionAsync(string tenantUrl)
     {
         lock (_sessions)
         {
-            _sessions.Remove(tenantUrl);
+            _sessions.Remove(tenantUrl.TrimEnd('/'));
         }
     }
 }

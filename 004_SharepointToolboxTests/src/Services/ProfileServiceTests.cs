@@ -49,7 +49,7 @@ public class ProfileServiceTests : IDisposable
         var loaded = await service.LoadAsync();
 
         Assert.Single(loaded);
-        Assert.Equal("TestTenant", loaded[0].TenantName);
+        Assert.Equal("TestTenant", loaded[0].Name);
         Assert.Equal("https://tenant.sharepoint.com", loaded[0].TenantUrl);
         // The third constructor argument is stored as LastSiteUrl.
         Assert.Equal("contoso", loaded[0].LastSiteUrl);
@@ -119,7 +119,7 @@ public class ProfileServiceTests : IDisposable
 
         var loaded = await service.LoadAsync();
         Assert.Single(loaded);
-        Assert.Equal("New", loaded[0].TenantName);
+        Assert.Equal("New", loaded[0].Name);
         Assert.Equal("https://new.sharepoint.com", loaded[0].TenantUrl);
         Assert.Equal("siteUrl", loaded[0].LastSiteUrl);
     }
@@ -136,7 +136,7 @@ public class ProfileServiceTests : IDisposable
 
         var loaded = await service.LoadAsync();
         Assert.Single(loaded);
-        Assert.Equal("Renamed", loaded[0].TenantName);
+        Assert.Equal("Renamed", loaded[0].Name);
     }
 
     [Fact]
@@ -165,7 +165,7 @@ public class ProfileServiceTests : IDisposable
 
         var loaded = await service.LoadAsync();
         Assert.Single(loaded);
-        Assert.Equal("Keep", loaded[0].TenantName);
+        Assert.Equal("Keep", loaded[0].Name);
     }
 
     [Fact]
