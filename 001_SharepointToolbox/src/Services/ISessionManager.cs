@@ -14,6 +14,14 @@ public interface ISessionManager
         CancellationToken ct = default);
 
     /// <summary>
+    /// A context for one site of the profile's tenant, signed in with the tenant's session.
+    /// </summary>
+    Task<ClientContext> GetOrCreateSiteContextAsync(
+        TenantProfile profile,
+        string siteUrl,
+        CancellationToken ct = default);
+
+    /// <summary>
     /// Drops the session for tenantUrl so the next context request signs in again.
     /// </summary>
     Task ClearSessionAsync(string tenantUrl);

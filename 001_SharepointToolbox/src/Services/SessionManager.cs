@@ -76,6 +76,15 @@ public class SessionManager : ISessionManager
         return context;
     }
 
+    public async Task<Microsoft.SharePoint.Client.ClientContext> GetOrCreateSiteContextAsync(
+        TenantProfile profile,
+        string siteUrl,
+        CancellationToken ct = default)
+    {
+        await GetOrCreateContextAsync(profile, ct);
+        return AppOnlyAuthService.BuildClientContext(_sessions[profile.TenantUrl].Token, siteUrl);
+    }
+
     public bool IsAuthenticated(string tenantUrl)
     {
         return _sessions.TryGetValue(tenantUrl.TrimEnd('/'), out var entry) && !entry.IsExpired();

@@ -1,5 +1,4 @@
 using SharepointToolbox.Authentication;
-using SharepointToolbox.Core.Models;
 using SharepointToolbox.Localization;
 using SharepointToolbox.Services.Auth;
 using SignIn;
@@ -13,7 +12,7 @@ public class SignInTests
     public async Task GetOrCreateContextAsync_SignsInOnceUntilClearedOrExpired()
     {
         using var signIn = new TokenEndpoint();
-        var profile = new TenantProfile { TenantUrl = "https://contoso.sharepoint.com", ClientId = "toolbox-tests", UserUrl = signIn.Url };
+        var profile = StandIn.Profile with { UserUrl = signIn.Url };
         var sessions = new SessionManager();
 
         var context = await sessions.GetOrCreateContextAsync(profile);
@@ -34,7 +33,7 @@ public class SignInTests
     [Fact]
     public async Task GetOrCreateContextAsync_DeviceCode_IsNotImplemented()
     {
-        var profile = new TenantProfile { TenantUrl = "https://contoso.sharepoint.com", ClientId = "toolbox-tests", AuthMethod = AuthMethod.DeviceCode };
+        var profile = StandIn.Profile with { AuthMethod = AuthMethod.DeviceCode };
 
         var error = await Assert.ThrowsAsync<NotSupportedException>(() => new SessionManager().GetOrCreateContextAsync(profile));
 
