@@ -95,6 +95,7 @@ public sealed class List : SecurableObject
     public string DefaultViewUrl => data.DefaultViewUrl ?? data.Url;
     public ContentTypeCollection ContentTypes => new(Context, data.ContentTypes.Select(c => new ContentType(Context, c.Id)));
     public FieldCollection Fields => new(Context, data.Fields.Select(f => new Field(Context, f)));
+    public Folder RootFolder => new(Context, data.Url);
 
     public ListItemCollection GetItems(CamlQuery query) =>
         new(Context, data, query.ViewXml, query.FolderServerRelativeUrl, query.ListItemCollectionPosition);
@@ -249,6 +250,14 @@ public sealed class File : ClientObject
         ? new User(Context, data.List.Web.Site.Users.FirstOrDefault(u => u.Id == author.LookupId) ??
                             new PrincipalData { Id = author.LookupId, Title = author.LookupValue ?? "", Email = author.Email ?? "" })
         : null;
+}
+
+public sealed class Folder : ClientObject
+{
+    internal Folder(ClientRuntimeContext context, string serverRelativeUrl) : base(context) =>
+        ServerRelativeUrl = serverRelativeUrl;
+
+    public string ServerRelativeUrl { get; }
 }
 
 public sealed class ResourcePath

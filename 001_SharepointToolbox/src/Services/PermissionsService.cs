@@ -1,3 +1,5 @@
+using Microsoft.SharePoint.Client;
+using SharepointToolbox.Core.Helpers;
 using SharepointToolbox.Core.Models;
 
 namespace SharepointToolbox.Services;
@@ -47,7 +49,7 @@ public partial class PermissionsService : IPermissionsService
                 progress?.Report(new OperationProgress(Current: scanned, Total: total, Message: $"Scanning lists ({scanned}/{total})..."));
 
                 // Lists that inherit permissions are skipped unless ReadAllPermissions is set.
-                if (list.HasUniqueRoleAssignments || options.ReadAllPermissions)
+                if (list.HasUniqueRoleAssignments || options.IncludeInherited)
                 {
                     ctx.Load(list.RoleAssignments, ras => ras.Include(ra => ra.Member, ra => ra.RoleDefinitionBindings));
                     await ctx.ExecuteQueryAsync();
@@ -62,7 +64,7 @@ public partial class PermissionsService : IPermissionsService
         }
 
         // Folders
-        if (options.IncludeFolders)
+        if (options.ScanFolders)
         {
             var folderEntries = await ScanFoldersAsync(ctx, web, options, progress, ct);
             entries.AddRange(folderEntries);
@@ -109,15 +111,16 @@ public partial class PermissionsService : IPermissionsService
             entries.Add(new PermissionEntry
             {
                 ObjectType = objectType,
-                ObjectTitle = title,
-                ObjectUrl = url,
-                PrincipalName = member?.Title ?? "Unknown",
+                Title = title,
+                Url = url,
+                Users = member?.Title ?? "Unknown",
+                UserLogins = member?.LoginName ?? "",
                 PrincipalType = ResolvePrincipalType(member),
-                RoleDefinition = string.Join(", ", roleNames),
+                PermissionLevels = string.Join(", ", roleNames),
                 GrantedThrough = "Direct",
                 Source = "Site",
                 IsInherited = false,
-                UniquePermissions = true,
+                HasUniquePermissions = true,
                 AuditFlags = auditFlags
             });
 
@@ -140,15 +143,16 @@ public partial class PermissionsService : IPermissionsService
                     entries.Add(new PermissionEntry
                     {
                         ObjectType = objectType,
-                        ObjectTitle = title,
-                        ObjectUrl = url,
-                        PrincipalName = user.LoginName,
+                        Title = title,
+                        Url = url,
+                        Users = user.Title,
+                        UserLogins = user.LoginName,
                         PrincipalType = ResolvePrincipalType(user),
-                        RoleDefinition = string.Join(", ", roleNames),
+                        PermissionLevels = string.Join(", ", roleNames),
                         GrantedThrough = $"Group: {group.Title}",
                         Source = "Site",
                         IsInherited = false,
-                        UniquePermissions = true,
+                        HasUniquePermissions = true,
                         AuditFlags = flags
                     });
                 }
@@ -166,6 +170,8 @@ public partial class PermissionsService : IPermissionsService
     {
         if (p is Microsoft.SharePoint.Client.Group)
             return "Group";
+        if (p != null && PermissionEntryHelper.IsExternalUser(p.LoginName))
+            return "EXTUSER";
 
         return p?.PrincipalType switch
         {

@@ -225,10 +225,10 @@ public partial class PermissionsViewModel : FeatureViewModelBase
         // become empty cells.
         var data = Results.Select(e => new[]
         {
-            e.ObjectUrl,
+            e.Url,
             e.ObjectType,
             e.Title,
-            e.LoginNameOrGroupName,
+            e.UserLogins,
             e.GroupName ?? "",
             e.GroupType ?? "",
             e.PermissionLevels,
@@ -278,10 +278,10 @@ public partial class PermissionsViewModel : FeatureViewModelBase
         var scanResult = new PermissionsScanResult
         {
             Entries = Results.Select(e => new ReportEntry(
-                e.ObjectUrl,
+                e.Url,
                 e.ObjectType,
                 e.Title,
-                e.LoginNameOrGroupName,
+                e.UserLogins,
                 e.GroupName,
                 e.GroupType,
                 e.PermissionLevels ?? string.Empty,

@@ -1,0 +1,8 @@
+namespace SharepointToolbox.Core.Models;
+
+public enum ReportOperation
+{
+    PermissionsScan,
+    SearchFiles,
+    DuplicatesScan
+}

@@ -1,0 +1,52 @@
+using System.Net;
+using System.Text;
+using SharepointToolbox.Core.Models;
+
+namespace SharepointToolbox.Services;
+
+/// <summary>
+/// The HTML reports: one page form, with the run's details in its header when given.
+/// </summary>
+public static class ReportBuilder
+{
+    public static string BuildPermissionsHtml(ReportOptions options, IEnumerable<PermissionsScanResult> scans) =>
+        Page("Permissions report", options, string.Concat(scans.Select(scan => Table(
+            ["Object URL", "Type", "Title", "Login/Name", "Group Name", "Group Type", "Permission Levels", "Granted Through"],
+            scan.Entries.Select(e => new[] { e.ObjectUrl, e.ObjectType, e.Title, e.LoginOrGroupName, e.GroupName, e.GroupType, e.PermissionLevels, e.GrantedThrough }
+                .Select(Encode).ToArray())))));
+
+    public static string Encode(string? text) => WebUtility.HtmlEncode(text ?? string.Empty);
+
+    /// <summary>
+    /// A table of cells already in HTML.
+    /// </summary>
+    public static string Table(IEnumerable<string> headers, IEnumerable<string[]> rows, string cssClass = "report")
+    {
+        var html = new StringBuilder($"<table class=\"{cssClass}\"><thead><tr>");
+        html.Append(string.Concat(headers.Select(h => $"<th>{Encode(h)}</th>"))).Append("</tr></thead><tbody>");
+        foreach (var row in rows)
+            html.Append("<tr>").Append(string.Concat(row.Select(cell => $"<td>{cell}</td>"))).Append("</tr>");
+        return html.Append("</tbody></table>").ToString();
+    }
+
+    public static string Page(string title, ReportOptions? options, string body, string script = "")
+    {
+        var header = options == null ? "" : "<dl>" + string.Concat(new[]
+        {
+            ("Tenant", options.TenantUrl), ("Profile", options.ProfileName), ("Administrator", options.AdminEmail),
+            ("Operator", options.OperatorName), ("App", options.EntraAppName), ("App id", options.EntraAppId),
+            ("Sign-in", options.AuthMethod), ("Certificate", options.CertificateThumbprint),
+            ("Certificate expiry", options.CertificateExpiry?.ToString("u")), ("Scanned", options.ScannedUrl),
+            ("Executed", options.ExecutedAt.ToString("u"))
+        }.Where(f => !string.IsNullOrEmpty(f.Item2)).Select(f => $"<dt>{f.Item1}</dt><dd>{Encode(f.Item2)}</dd>")) + "</dl>";
+        return $$"""
+            <!DOCTYPE html>
+            <html lang="en">
+            <head><meta charset="utf-8"><title>{{Encode(title)}}</title>
+            <style>body{font-family:Segoe UI,sans-serif;margin:1.5em}table{border-collapse:collapse;margin:1em 0}th,td{border:1px solid #ccc;padding:.3em .6em;text-align:left}th{background:#f0f0f0}dt{font-weight:bold;float:left;clear:left;width:10em}.ext{color:#b00}</style>
+            </head>
+            <body><h1>{{Encode(title)}}</h1>{{header}}{{body}}{{script}}</body>
+            </html>
+            """;
+    }
+}
