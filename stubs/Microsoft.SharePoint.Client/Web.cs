@@ -95,7 +95,7 @@ public sealed class List : SecurableObject
     public string DefaultViewUrl => data.DefaultViewUrl ?? data.Url;
     public ContentTypeCollection ContentTypes => new(Context, data.ContentTypes.Select(c => new ContentType(Context, c.Id)));
     public FieldCollection Fields => new(Context, data.Fields.Select(f => new Field(Context, f)));
-    public Folder RootFolder => new(Context, data.Url);
+    public Folder RootFolder => new(Context, data, data.Url);
 
     public ListItemCollection GetItems(CamlQuery query) =>
         new(Context, data, query.ViewXml, query.FolderServerRelativeUrl, query.ListItemCollectionPosition);
@@ -254,10 +254,55 @@ public sealed class File : ClientObject
 
 public sealed class Folder : ClientObject
 {
-    internal Folder(ClientRuntimeContext context, string serverRelativeUrl) : base(context) =>
+    private readonly ListData list;
+
+    internal Folder(ClientRuntimeContext context, ListData list, string serverRelativeUrl) : base(context)
+    {
+        this.list = list;
         ServerRelativeUrl = serverRelativeUrl;
+    }
 
     public string ServerRelativeUrl { get; }
+    public string Name => ServerRelativeUrl[(ServerRelativeUrl.LastIndexOf('/') + 1)..];
+
+    public FolderCollection Folders => new(Context, list.Items
+        .Where(i => i.IsFolder && string.Equals(i.DirRef, ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
+        .Select(i => new Folder(Context, list, i.FileRef!)));
+
+    /// <summary>
+    /// Summed over the files below the folder: File_x0020_Size is a file's current stream, and
+    /// SMTotalSize, when given, its size with every version.
+    /// </summary>
+    public StorageMetrics StorageMetrics
+    {
+        get
+        {
+            var files = list.Items.Where(i => !i.IsFolder && i.FileRef != null && TenantData.IsUnder(i.DirRef, ServerRelativeUrl)).ToList();
+            long Size(ItemData file, string name) => Convert.ToInt64(file.Values.GetValueOrDefault(name) ?? file.Values.GetValueOrDefault("File_x0020_Size") ?? 0L);
+            return new StorageMetrics
+            {
+                TotalFileStreamSize = files.Sum(f => Size(f, "File_x0020_Size")),
+                TotalSize = files.Sum(f => Size(f, "SMTotalSize")),
+                TotalFileCount = files.Count,
+                LastModified = files.Select(f => f.Values.GetValueOrDefault("Modified")).OfType<DateTime>().DefaultIfEmpty().Max()
+            };
+        }
+    }
+}
+
+public sealed class FolderCollection : ClientObjectCollection<Folder>
+{
+    internal FolderCollection(ClientRuntimeContext context, IEnumerable<Folder> folders) : base(context, folders)
+    {
+    }
+}
+
+public sealed class StorageMetrics
+{
+    public long TotalSize { get; internal set; }
+    public long TotalFileStreamSize { get; internal set; }
+    public long TotalFileCount { get; internal set; }
+    public DateTime LastModified { get; internal set; }
 }
 
 public sealed class ResourcePath

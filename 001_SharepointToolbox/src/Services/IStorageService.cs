@@ -20,4 +20,19 @@ public interface IStorageService
         StorageScanOptions options,
         IProgress<OperationProgress> progress,
         CancellationToken ct);
+
+    /// <summary>
+    /// Signs in to the tenant with its app and returns a root whose children are the site and,
+    /// with includeSubsites, its subsites; a site's children are its libraries when perLibrary,
+    /// with their folders down to folderDepth (0 for all).
+    /// </summary>
+    Task<StorageNode> ScanStorageAsync(
+        string tenantUrl,
+        string clientId,
+        string siteUrl,
+        bool perLibrary,
+        bool includeSubsites,
+        int folderDepth,
+        IProgress<OperationProgress> progress,
+        CancellationToken ct);
 }

@@ -15,6 +15,21 @@ public static class ReportBuilder
             scan.Entries.Select(e => new[] { e.ObjectUrl, e.ObjectType, e.Title, e.LoginOrGroupName, e.GroupName, e.GroupType, e.PermissionLevels, e.GrantedThrough }
                 .Select(Encode).ToArray())))));
 
+    /// <summary>
+    /// Bytes in the largest unit that keeps one or more: 1536 gives "1.5 KB"; null gives "".
+    /// </summary>
+    public static string FormatSize(long? bytes)
+    {
+        if (bytes == null)
+            return string.Empty;
+        string[] units = ["B", "KB", "MB", "GB", "TB"];
+        var size = (double)bytes.Value;
+        var unit = 0;
+        for (; size >= 1024 && unit < units.Length - 1; unit++)
+            size /= 1024;
+        return unit == 0 ? $"{bytes} B" : $"{size:0.#} {units[unit]}";
+    }
+
     public static string Encode(string? text) => WebUtility.HtmlEncode(text ?? string.Empty);
 
     /// <summary>

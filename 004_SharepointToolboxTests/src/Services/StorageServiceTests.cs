@@ -17,7 +17,7 @@ public class StorageServiceTests
     public void StorageNode_VersionSizeBytes_IsNonNegative()
     {
         // Zero is the lower bound of the range checked here.
-        var node = new StorageNode { Name = "Library A", VersionSizeBytes = 0 };
+        var node = new StorageNode { Name = "Library A", TotalSizeBytes = 0 };
         Assert.True(node.VersionSizeBytes >= 0);
     }
 
@@ -25,7 +25,7 @@ public class StorageServiceTests
     public void StorageNode_VersionSizeBytes_IsCorrectWhenPositive()
     {
         // The value is compared as a long, matching the property type.
-        var node = new StorageNode { Name = "Library B", VersionSizeBytes = 1024 };
+        var node = new StorageNode { Name = "Library B", TotalSizeBytes = 1024 };
         Assert.Equal(1024L, node.VersionSizeBytes);
     }
 }

@@ -2,7 +2,10 @@ namespace SharepointToolbox.Core.Models;
 
 public class StorageNode
 {
+    public StorageNodeType NodeType { get; set; }
     public string Name { get; set; } = "";
+    /// <summary>The site, library or folder the node lies in.</summary>
+    public string ParentName { get; set; } = "";
     public string Url { get; set; } = "";
     public string SiteTitle { get; set; } = "";
     public string Library { get; set; } = "";
@@ -13,6 +16,8 @@ public class StorageNode
     /// </summary>
     public long VersionSizeBytes => TotalSizeBytes - FileStreamSizeBytes;
     public long TotalFileCount { get; set; }
+    /// <summary>The folders directly in the node.</summary>
+    public int FolderCount { get; set; }
     public DateTime? LastModified { get; set; }
     /// <summary>
     /// Depth for flat display; Children holds the same tree nested.

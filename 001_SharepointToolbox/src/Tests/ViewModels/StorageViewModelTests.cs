@@ -35,7 +35,7 @@ public class StorageViewModelTests
     {
         // A root with no children is the empty case: a node comes back from the scan, yet Results
         // stays empty.
-        var svc = new FakeStorageService { ResultToReturn = new StorageNode { NodeType = StorageNodeType.Site, Title = "Empty" } };
+        var svc = new FakeStorageService { ResultToReturn = new StorageNode { NodeType = StorageNodeType.Site, Name = "Empty" } };
         var vm = new StorageViewModel(svc, new NoOpCsvExportService(), new NoOpHtmlExportService());
         vm.SiteUrl = "https://contoso.sharepoint.com";
         vm.SetCurrentProfile(new TenantProfile { TenantUrl = vm.SiteUrl });

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -96,4 +97,41 @@ public partial class StorageViewModel : FeatureViewModelBase
     /// </summary>
     internal Task TestRunOperationAsync(CancellationToken ct, IProgress<OperationProgress> progress)
         => RunOperationAsync(ct, progress);
+
+    private async Task ExportCsvAsync()
+    {
+        if (Results.Count == 0) { StatusMessage = Loc["tab.quarantine.export.empty"]; return; }
+
+        var path = Path.Combine(Path.GetTempPath(), $"storage-{DateTime.Now:yyyyMMdd-HHmmss}.csv");
+        try
+        {
+            await _csvExportService.ExportAsync(Results, path);
+            StatusMessage = $"{Loc["export.csv.done"]} {path}";
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            StatusMessage = $"{Loc["export.csv.failed"]} {ex.Message}";
+        }
+    }
+
+    /// <summary>
+    /// The report covers the sites shown, under the scanned site's URL.
+    /// </summary>
+    private Task ExportHtmlAsync()
+    {
+        if (Results.Count == 0) { StatusMessage = Loc["tab.quarantine.export.empty"]; return Task.CompletedTask; }
+
+        var path = Path.Combine(Path.GetTempPath(), $"storage-report-{DateTime.Now:yyyyMMdd-HHmmss}.html");
+        try
+        {
+            _htmlExportService.ExportAsync(new StorageNode { Name = SiteUrl, Children = [.. Results] }, path);
+            StatusMessage = $"{Loc["export.report.done"]} {path}";
+            ReportReady?.Invoke(path);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            StatusMessage = $"{Loc["export.report.failed"]} {ex.Message}";
+        }
+        return Task.CompletedTask;
+    }
 }

@@ -40,11 +40,10 @@ public class StorageCsvExportServiceTests
                 Name = "Documents",
                 ParentName = "Root",
                 SiteTitle = "Main Site",
-                LibraryTitle = "Shared Documents",
-                FileCount = 42,
+                Library = "Shared Documents",
+                TotalFileCount = 42,
                 FolderCount = 5,
-                VersionCount = 3,
-                VersionSizeBytes = 1048576,
+                TotalSizeBytes = 1048576,
             }
         };
 

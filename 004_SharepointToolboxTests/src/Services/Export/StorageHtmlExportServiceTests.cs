@@ -18,8 +18,8 @@ public class StorageHtmlExportServiceTests
             {
                 Name = "Test Site",
                 SiteTitle = "Test Site",
-                LibraryTitle = "",
-                VersionSizeBytes = 512,
+                Library = "",
+                TotalSizeBytes = 512,
                 Children = new List<StorageNode>(),
             }
         };
@@ -49,8 +49,8 @@ public class StorageHtmlExportServiceTests
     {
         var roots = new List<StorageNode>
         {
-            new StorageNode { Name = "Lib1", SiteTitle = "S", LibraryTitle = "Lib1", VersionSizeBytes = 100, Children = new List<StorageNode>() },
-            new StorageNode { Name = "Lib2", SiteTitle = "S", LibraryTitle = "Lib2", VersionSizeBytes = 200, Children = new List<StorageNode>() },
+            new StorageNode { Name = "Lib1", SiteTitle = "S", Library = "Lib1", TotalSizeBytes = 100, Children = new List<StorageNode>() },
+            new StorageNode { Name = "Lib2", SiteTitle = "S", Library = "Lib2", TotalSizeBytes = 200, Children = new List<StorageNode>() },
         };
 
         // The third argument is includeTreemap, passed positionally.

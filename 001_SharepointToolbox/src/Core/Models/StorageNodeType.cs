@@ -1,0 +1,8 @@
+namespace SharepointToolbox.Core.Models;
+
+public enum StorageNodeType
+{
+    Site,
+    Library,
+    Folder
+}
