@@ -18,4 +18,16 @@ public interface ISearchService
         SearchOptions options,
         IProgress<OperationProgress> progress,
         CancellationToken ct);
+
+    /// <summary>
+    /// The documents of the site (and its subsites) that match the criteria, and whose file name
+    /// matches the regex when one is given, signed in with the profile.
+    /// </summary>
+    Task<Result<IReadOnlyList<SearchResult>>> SearchAsync(
+        TenantProfile profile,
+        string siteUrl,
+        SearchCriteria criteria,
+        System.Text.RegularExpressions.Regex? regex,
+        CancellationToken ct,
+        IProgress<OperationProgress> progress);
 }

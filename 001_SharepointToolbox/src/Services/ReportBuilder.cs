@@ -16,6 +16,20 @@ public static class ReportBuilder
                 .Select(Encode).ToArray())))));
 
     /// <summary>
+    /// The found files, with a box that hides the rows not containing its text.
+    /// </summary>
+    public static string BuildSearchHtml(ReportOptions? options, IEnumerable<SearchRow> rows) =>
+        Page("File search report", options,
+            "<input id=\"filterInput\" placeholder=\"Filter\" oninput=\"filterRows(this.value)\">" +
+            Table(["Name", "URL", "Type", "Library", "Size", "Created", "Modified"], rows.Select(r => new[]
+            {
+                Encode(r.Name), Encode(r.Url), Encode(r.Type), Encode(r.Library), FormatSize(r.SizeBytes),
+                $"{r.Created:yyyy-MM-dd}", $"{r.Modified:yyyy-MM-dd}"
+            })),
+            "<script>function filterRows(text){text=text.toLowerCase();document.querySelectorAll('table.report tbody tr')" +
+            ".forEach(r=>r.hidden=!r.textContent.toLowerCase().includes(text))}</script>");
+
+    /// <summary>
     /// Bytes in the largest unit that keeps one or more: 1536 gives "1.5 KB"; null gives "".
     /// </summary>
     public static string FormatSize(long? bytes)

@@ -8,6 +8,52 @@ namespace SharepointToolbox.Services;
 
 public class SearchService : ISearchService
 {
+    private readonly ISessionManager _sessions;
+
+    public SearchService(ISessionManager sessions)
+    {
+        _sessions = sessions;
+    }
+
+    /// <summary>
+    /// One query built from the criteria's clauses under the site's path; the library, the regex
+    /// on the file name and the result cap are applied to its rows, and version history copies
+    /// are left out. Failures come back as the result's error; cancellation passes through.
+    /// </summary>
+    public async Task<Result<IReadOnlyList<SearchResult>>> SearchAsync(
+        TenantProfile profile,
+        string siteUrl,
+        SearchCriteria criteria,
+        System.Text.RegularExpressions.Regex? regex,
+        CancellationToken ct,
+        IProgress<OperationProgress> progress)
+    {
+        try
+        {
+            var ctx = await _sessions.GetOrCreateSiteContextAsync(profile, siteUrl, ct);
+            var kql = string.Join(" ", new[] { "IsDocument:true", $"Path:\"{siteUrl.TrimEnd('/')}/*\"",
+                criteria.ExtensionsKql, criteria.TypeKql, criteria.DatesKql, criteria.AuthorsKql }.Where(c => !string.IsNullOrEmpty(c)));
+            var options = new SearchOptions(null, regex?.ToString(), criteria.CreatedAfter, criteria.CreatedBefore, criteria.ModifiedAfter,
+                criteria.ModifiedBefore, criteria.CreatedBy, criteria.ModifiedBy, criteria.Library, criteria.MaxResults, siteUrl)
+            {
+                UseRawKql = true,
+                RawKql = kql
+            };
+            var found = await SearchFilesAsync(ctx, options, progress, ct);
+            IReadOnlyList<SearchResult> results = found
+                .Where(r => !r.Path!.Contains("/_vti_history/", StringComparison.OrdinalIgnoreCase))
+                .Where(r => string.IsNullOrWhiteSpace(options.Library) || string.Equals(r.LibraryName, options.Library.Trim(), StringComparison.OrdinalIgnoreCase))
+                .Where(r => regex == null || regex.IsMatch(r.Path![(r.Path!.LastIndexOf('/') + 1)..]))
+                .Take(options.MaxResults)
+                .ToList();
+            return Result<IReadOnlyList<SearchResult>>.Ok(results);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            return Result<IReadOnlyList<SearchResult>>.Fail(ex.Message);
+        }
+    }
+
     /// <summary>
     /// Runs a single query of at most 500 rows with no paging, so later matches are not returned.
     /// Other failures are wrapped in ApplicationException with a localized message; cancellation
@@ -31,6 +77,7 @@ public class SearchService : ISearchService
                     "Title",
                     "Path",
                     "FileRef",
+                    "SPWebUrl",
                     "SiteTitle",
                     "LibraryName",
                     "FileExtension",
@@ -66,16 +113,18 @@ public class SearchService : ISearchService
 
                 var result = new SearchResult
                 {
-                    FileName = GetSearchValueString(row, "Title"),
+                    Title = GetSearchValueString(row, "Title"),
                     Path = GetSearchValueString(row, "Path") ?? GetSearchValueString(row, "FileRef") ?? string.Empty,
+                    SiteUrl = GetSearchValueString(row, "SPWebUrl") ?? string.Empty,
+                    ServerRelativeUrl = GetSearchValueString(row, "FileRef") ?? string.Empty,
                     SiteTitle = GetSearchValueString(row, "SiteTitle") ?? string.Empty,
                     LibraryName = GetSearchValueString(row, "LibraryName") ?? string.Empty,
                     FileExtension = GetSearchValueString(row, "FileExtension") ?? string.Empty,
                     Author = GetSearchValueString(row, "Author") ?? GetSearchValueString(row, "ModifiedBy") ?? string.Empty,
                     ModifiedBy = GetSearchValueString(row, "ModifiedBy") ?? string.Empty,
-                    Modified = GetSearchValueDateTime(row, "Modified") ?? DateTime.MinValue,
+                    LastModified = GetSearchValueDateTime(row, "Modified") ?? DateTime.MinValue,
                     Created = GetSearchValueDateTime(row, "Created") ?? DateTime.MinValue,
-                    Size = GetSearchValueLong(row, "Size"),
+                    SizeBytes = GetSearchValueLong(row, "Size"),
                     Version = string.Empty // Would need REST API call per item
                 };
 
@@ -108,8 +157,8 @@ public class SearchService : ISearchService
 
         var filters = new Dictionary<string, string?>();
 
-        if (opts.FileExtensions?.Length > 0)
-            filters["FileExtension"] = "(" + string.Join(" OR ", opts.FileExtensions.Select(e => e.TrimStart('.'))) + ")";
+        if (opts.Extensions?.Length > 0)
+            filters["FileExtension"] = "(" + string.Join(" OR ", opts.Extensions.Select(e => e.TrimStart('.'))) + ")";
 
         if (opts.ModifiedAfter is not null || opts.ModifiedBefore is not null)
             filters["Modified"] = $"{(opts.ModifiedAfter ?? DateTime.MinValue).ToString("yyyy-MM-dd")}..{(opts.ModifiedBefore ?? DateTime.MaxValue).ToString("yyyy-MM-dd")}";

@@ -14,4 +14,12 @@ public record SearchOptions(
     string? ModifiedBy,
     string? Library,
     int MaxResults = 500,
-    string? SiteUrl = null);
+    string? SiteUrl = null)
+{
+    /// <summary>Query text used as it is, instead of FileName.</summary>
+    public string? RawKql { get; init; }
+    public bool UseRawKql { get; init; }
+    public string? FileName { get; init; }
+    public int? MinSizeKb { get; init; }
+    public int? MaxSizeKb { get; init; }
+}

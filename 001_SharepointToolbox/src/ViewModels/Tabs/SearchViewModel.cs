@@ -197,11 +197,11 @@ public partial class SearchViewModel : FeatureViewModelBase
 
         var data = Results.Select(r => new[]
         {
-            r.Url,
-            r.Name,
+            r.Path,
+            r.Title,
             r.SizeBytes.ToString(),
             r.Created.ToString("yyyy-MM-dd"),
-            r.Modified.ToString("yyyy-MM-dd")
+            r.LastModified.ToString("yyyy-MM-dd")
         });
 
         // H-04: wrap export in its own try to surface write/lock failures distinctly from scan failures.
@@ -224,13 +224,13 @@ public partial class SearchViewModel : FeatureViewModelBase
         if (Results.Count == 0) { StatusMessage = "No results to export."; return; }
 
         var searchRows = Results.Select(r => new SearchRow(
-            Name: r.Name,
-            Url: r.Url,
-            Type: r.Extension,
-            Library: r.Library,
+            Name: r.Title,
+            Url: r.Path,
+            Type: r.FileExtension,
+            Library: r.LibraryName,
             SizeBytes: r.SizeBytes,
             Created: r.Created == DateTime.MinValue ? null : r.Created,
-            Modified: r.Modified == DateTime.MinValue ? null : r.Modified)).ToList();
+            Modified: r.LastModified == DateTime.MinValue ? null : r.LastModified)).ToList();
 
         var options = new ReportOptions(
             OutputPath: string.Empty,

@@ -12,16 +12,16 @@ public class SearchExportServiceTests
     [Fact]
     public void BuildCsv_WithKnownResults_ContainsExpectedHeader()
     {
-        var results = new List<FileSearchResult>
+        var results = new List<SearchResult>
         {
-            new FileSearchResult
+            new SearchResult
             {
-                Name = "doc.docx",
+                Title = "doc.docx",
                 SiteUrl = "https://contoso.sharepoint.com",
                 ServerRelativeUrl = "/Shared Documents/doc.docx",
                 Author = "Alice",
                 ModifiedBy = "Bob",
-                Modified = new DateTime(2025, 1, 15),
+                LastModified = new DateTime(2025, 1, 15),
                 Created = new DateTime(2024, 6, 1),
                 SizeBytes = 1024
             }
@@ -41,7 +41,7 @@ public class SearchExportServiceTests
     [Fact]
     public void BuildCsv_WithEmptyList_ReturnsHeaderOnly()
     {
-        var csv = SearchExportService.BuildCsv(new List<FileSearchResult>());
+        var csv = SearchExportService.BuildCsv(new List<SearchResult>());
         var lines = csv.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
         Assert.Single(lines);   // header only
     }
@@ -49,11 +49,11 @@ public class SearchExportServiceTests
     [Fact]
     public void BuildCsv_ResultValues_AppearInOutput()
     {
-        var results = new List<FileSearchResult>
+        var results = new List<SearchResult>
         {
-            new FileSearchResult
+            new SearchResult
             {
-                Name = "report.xlsx",
+                Title = "report.xlsx",
                 SiteUrl = "https://contoso.sharepoint.com/sites/Marketing",
                 Author = "Charlie",
                 SizeBytes = 2048
@@ -71,9 +71,9 @@ public class SearchExportServiceTests
     [Fact]
     public void BuildHtml_WithResults_ContainsSortableColumnScript()
     {
-        var results = new List<FileSearchResult>
+        var results = new List<SearchResult>
         {
-            new FileSearchResult { Name = "test.pdf", SiteUrl = "https://contoso.sharepoint.com" }
+            new SearchResult { Title = "test.pdf", SiteUrl = "https://contoso.sharepoint.com" }
         };
 
         // Despite the test name, only the filter input id is asserted here, the same check as the
@@ -86,9 +86,9 @@ public class SearchExportServiceTests
     [Fact]
     public void BuildHtml_WithResults_ContainsFilterInput()
     {
-        var results = new List<FileSearchResult>
+        var results = new List<SearchResult>
         {
-            new FileSearchResult { Name = "test.pdf", SiteUrl = "https://contoso.sharepoint.com" }
+            new SearchResult { Title = "test.pdf", SiteUrl = "https://contoso.sharepoint.com" }
         };
 
         var html = SearchExportService.BuildHtml(results);
@@ -99,7 +99,7 @@ public class SearchExportServiceTests
     [Fact]
     public void BuildHtml_WithEmptyList_ReturnsValidHtml()
     {
-        var html = SearchExportService.BuildHtml(new List<FileSearchResult>());
+        var html = SearchExportService.BuildHtml(new List<SearchResult>());
         Assert.Contains("<!DOCTYPE html>", html);
         Assert.Contains("</html>", html);
     }
