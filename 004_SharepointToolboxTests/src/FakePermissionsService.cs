@@ -22,6 +22,9 @@ internal sealed class FakePermissionsService : IPermissionsService
         string objectTitle, string objectUrl, string objectType) =>
         new(objectType, objectTitle, objectUrl, true, memberName, memberLoginName, SharePointPermissionLevels.Read, "Direct", memberKind);
 
+    public static DriveItem MakeDriveItem(string path, long? size, DateTime created = default, DateTime modified = default) =>
+        new() { Path = path, Size = size, Created = created, Modified = modified };
+
     public Task<IReadOnlyList<PermissionEntry>> ScanSiteAsync(ClientContext ctx, ScanOptions options, IProgress<OperationProgress> progress, CancellationToken ct) =>
         Record(ctx.Url);
 
@@ -36,4 +39,25 @@ internal sealed class FakePermissionsService : IPermissionsService
         CallLog.Add(siteUrl);
         return Task.FromResult<IReadOnlyList<PermissionEntry>>([]);
     }
+}
+
+/// <summary>
+/// A file as the duplicate-key tests describe it.
+/// </summary>
+internal sealed class DriveItem
+{
+    public string Path { get; init; } = "";
+    public long? Size { get; init; }
+    public DateTime Created { get; init; }
+    public DateTime Modified { get; init; }
+}
+
+/// <summary>
+/// How much of a file the duplicate-key tests compare: its name, then its size, then its dates.
+/// </summary>
+internal enum DuplicateCriteria
+{
+    NameOnly,
+    SizeMatch,
+    CompositeMatch
 }

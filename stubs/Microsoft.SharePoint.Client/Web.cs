@@ -245,6 +245,14 @@ public sealed class File : ClientObject
     public Guid UniqueId => Guid.TryParse(data!.Values.GetValueOrDefault("UniqueId") as string, out var id) ? id : Guid.Empty;
     public Guid ListId => data!.List.Id;
 
+    /// <summary>The content, once the query runs.</summary>
+    public ClientResult<Stream> OpenBinaryStream()
+    {
+        var result = new ClientResult<Stream>();
+        Context.Enqueue(() => result.Value = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(data!.Content)));
+        return result;
+    }
+
     /// <summary>The user in the item's Author field.</summary>
     public User? Author => data!.Values.GetValueOrDefault("Author") is FieldUserValue author
         ? new User(Context, data.List.Web.Site.Users.FirstOrDefault(u => u.Id == author.LookupId) ??

@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using Microsoft.SharePoint.Client;
 using SharepointToolbox.Core.Models;
 
 namespace SharepointToolbox.Services;
@@ -8,6 +10,50 @@ namespace SharepointToolbox.Services;
 /// </summary>
 public class DuplicatesService : IDuplicatesService
 {
+    private readonly IFileDuplicatesService? _fileService;
+    private readonly IFolderDuplicatesService? _folderService;
+
+    /// <summary>
+    /// The list and search scan of one site (ScanDuplicatesAsync).
+    /// </summary>
+    public DuplicatesService()
+    {
+    }
+
+    /// <summary>
+    /// The tab's scans (ScanAsync): files or folders.
+    /// </summary>
+    public DuplicatesService(IFileDuplicatesService fileService, IFolderDuplicatesService folderService)
+    {
+        _fileService = fileService;
+        _folderService = folderService;
+    }
+
+    /// <summary>
+    /// Files are grouped by name and, when ticked, size and dates; folders by name and the ticked
+    /// criteria. library is a library's title or "All".
+    /// </summary>
+    public Task<Result<IReadOnlyList<DuplicateGroup>>> ScanAsync(TenantProfile profile, string siteUrl, DuplicatesScanMode mode,
+        bool matchSize, bool matchCreated, bool matchModified, bool matchSubfolders, bool matchFileCount,
+        string library, bool includeSubsites, CancellationToken ct, IProgress<OperationProgress> progress)
+    {
+        var options = new DuplicateScanOptions(CompareByName: true, CompareBySize: matchSize, CompareByHash: false,
+            IncludeSystemLibraries: false, DetectCrossLibrary: false)
+        {
+            Mode = mode,
+            MatchSize = matchSize,
+            MatchCreated = matchCreated,
+            MatchModified = matchModified,
+            MatchSubfolderCount = matchSubfolders,
+            MatchFileCount = matchFileCount,
+            IncludeSubsites = includeSubsites,
+            Library = library
+        };
+        return mode == DuplicatesScanMode.FolderDuplicates
+            ? _folderService!.ScanFoldersAsync(profile, siteUrl, options, ct, progress)
+            : _fileService!.ScanFilesAsync(profile, siteUrl, options, ct, progress);
+    }
+
     public async Task<IReadOnlyList<DuplicateGroup>> ScanDuplicatesAsync(
         Microsoft.SharePoint.Client.ClientContext ctx,
         DuplicateScanOptions options,
@@ -29,6 +75,9 @@ public class DuplicatesService : IDuplicatesService
                 ctx, allItems.Count, options, progress, ct));
         }
 
+        if (options.CompareByHash)
+            await HashContentsAsync(ctx, allItems, ct);
+
         var grouped = allItems
             .GroupBy(item => MakeKey(item, options))
             .Where(g => g.Count() >= 2)
@@ -39,6 +88,8 @@ public class DuplicatesService : IDuplicatesService
                 var group  = new DuplicateGroup
                 {
                     GroupKey      = $"{first.FileName}_{first.FileSizeBytes}_{first.ContentHash ?? ""}",
+                    Name          = first.FileName,
+                    Wasted        = g.Sum(i => i.FileSizeBytes) - first.FileSizeBytes,
                     InstanceCount = count
                 };
                 foreach (var item in g)
@@ -66,7 +117,25 @@ public class DuplicatesService : IDuplicatesService
             parts.Add(item.FileSizeBytes.ToString());
         if (opts.CompareByHash)
             parts.Add(item.ContentHash ?? "ns");
+        if (opts.MatchCreated)
+            parts.Add(item.Created.ToString("yyyy-MM-dd"));
+        if (opts.MatchModified)
+            parts.Add(item.Modified.ToString("yyyy-MM-dd"));
         return string.Join("_", parts);
+    }
+
+    /// <summary>
+    /// The SHA-256 of each file's content, read from its server-relative URL.
+    /// </summary>
+    private static async Task HashContentsAsync(ClientContext ctx, List<DuplicateItem> items, CancellationToken ct)
+    {
+        foreach (var item in items)
+        {
+            ct.ThrowIfCancellationRequested();
+            var content = ctx.Web.GetFileByServerRelativePath(ResourcePath.FromDecodedUrl(item.FileRef)).OpenBinaryStream();
+            await ctx.ExecuteQueryAsync();
+            item.ContentHash = Convert.ToHexString(await SHA256.HashDataAsync(content.Value, ct));
+        }
     }
 
     private async Task<List<DuplicateItem>> ScanListItemsAsync(
@@ -94,17 +163,20 @@ public class DuplicatesService : IDuplicatesService
         {
             ct.ThrowIfCancellationRequested();
 
-            // RecursiveAll reaches items inside subfolders. The paged RowLimit caps each request
-            // at BATCH_SIZE rows.
+            // RecursiveAll reaches items inside subfolders, of which only files are read. The paged
+            // RowLimit caps each request at BATCH_SIZE rows.
             var cq = new Microsoft.SharePoint.Client.CamlQuery
             {
                 ViewXml = "<View Scope='RecursiveAll'>" +
+                          "<Query><Where><Eq><FieldRef Name='FSObjType'/><Value Type='Integer'>0</Value></Eq></Where></Query>" +
                           "<ViewFields>" +
                           "<FieldRef Name='ID'/>" +
                           "<FieldRef Name='FileLeafRef'/>" +
                           "<FieldRef Name='FileRef'/>" +
                           "<FieldRef Name='File_x0020_Size'/>" +
                           "<FieldRef Name='_CheckinComment'/>" +
+                          "<FieldRef Name='Created'/>" +
+                          "<FieldRef Name='Modified'/>" +
                           "</ViewFields>" +
                           $"<RowLimit Paged='TRUE'>{BATCH_SIZE}</RowLimit>" +
                           "</View>"
@@ -135,7 +207,9 @@ public class DuplicatesService : IDuplicatesService
                         FileRef = fileRef,
                         FileSizeBytes = sizeBytes,
                         ContentHash = null,
-                        LibraryName = list.Title
+                        LibraryName = list.Title,
+                        Created = fieldValues.GetValueOrDefault("Created") as DateTime? ?? DateTime.MinValue,
+                        Modified = fieldValues.GetValueOrDefault("Modified") as DateTime? ?? DateTime.MinValue
                     });
                 }
 
@@ -168,7 +242,7 @@ public class DuplicatesService : IDuplicatesService
         // not collapse near-identical files before they are grouped here.
         var ks = new Microsoft.SharePoint.Client.Search.Query.KeywordQuery(ctx)
         {
-            QueryText = "NOT(ContentClass:STS_Web)", // Filter only files/docs etc.
+            QueryText = "NOT(ContentClass:STS_Web) IsDocument:true", // Filter only files/docs etc.
             RowLimit = ROW_LIMIT,
             StartRow = 0,
             TrimDuplicates = false,

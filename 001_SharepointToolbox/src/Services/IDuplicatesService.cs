@@ -18,4 +18,21 @@ public interface IDuplicatesService
         DuplicateScanOptions options,
         IProgress<OperationProgress> progress,
         CancellationToken ct);
+
+    /// <summary>
+    /// Scan the profile's site for duplicate files or folders, as the tab asks.
+    /// </summary>
+    Task<Result<IReadOnlyList<DuplicateGroup>>> ScanAsync(
+        TenantProfile profile,
+        string siteUrl,
+        DuplicatesScanMode mode,
+        bool matchSize,
+        bool matchCreated,
+        bool matchModified,
+        bool matchSubfolders,
+        bool matchFileCount,
+        string library,
+        bool includeSubsites,
+        CancellationToken ct,
+        IProgress<OperationProgress> progress);
 }

@@ -16,6 +16,19 @@ public static class ReportBuilder
                 .Select(Encode).ToArray())))));
 
     /// <summary>
+    /// A card per group of duplicates, in the order the rows come.
+    /// </summary>
+    public static string BuildDuplicatesHtml(ReportOptions? options, IEnumerable<(string GroupName, string Name, string Path, string Extra)> rows) =>
+        DuplicatesPage(options, rows.GroupBy(r => r.GroupName).Select(g => DuplicateCard(g.Key, $"{g.Count()} copies",
+            g.Select(r => new[] { Encode(r.Name), Encode(r.Path), Encode(r.Extra) }))));
+
+    internal static string DuplicatesPage(ReportOptions? options, IEnumerable<string> cards) =>
+        Page("Duplicates report", options, "<style>.dup-group{border:1px solid #ccc;border-radius:4px;margin:1em 0;padding:0 1em}</style>" + string.Concat(cards));
+
+    internal static string DuplicateCard(string name, string summary, IEnumerable<string[]> rows) =>
+        $"<div class=\"dup-group\"><h2>{Encode(name)}</h2><p>{Encode(summary)}</p>{Table(["Name", "Path", "Details"], rows)}</div>";
+
+    /// <summary>
     /// The found files, with a box that hides the rows not containing its text.
     /// </summary>
     public static string BuildSearchHtml(ReportOptions? options, IEnumerable<SearchRow> rows) =>

@@ -33,6 +33,18 @@ public class SiteEnumerationService : ISiteEnumerationService
         }
     }
 
+    /// <summary>
+    /// The site's URL and, with includeSubsites, its subsites' after it.
+    /// </summary>
+    internal static async Task<List<string>> SiteUrlsAsync(ISessionManager sessions, TenantProfile profile, string siteUrl,
+        bool includeSubsites, CancellationToken ct)
+    {
+        if (!includeSubsites)
+            return [siteUrl];
+        var subsites = await new SiteEnumerationService(sessions).GetSubsitesAsync(profile, siteUrl, ct);
+        return subsites.IsSuccess ? [siteUrl, .. subsites.Value!.Subsites.Select(s => s.Url)] : throw new InvalidOperationException(subsites.Error);
+    }
+
     private static async Task AddSubsitesAsync(ClientContext ctx, Web web, List<SiteInfo> subsites, CancellationToken ct)
     {
         foreach (var subsite in web.Webs)

@@ -18,15 +18,8 @@ public class StorageService : IStorageService
     {
         var profile = new TenantProfile { TenantUrl = tenantUrl, ClientId = clientId };
         var options = new StorageScanOptions(perLibrary, includeSubsites, folderDepth);
-        var siteUrls = new List<string> { siteUrl };
-        if (includeSubsites)
-        {
-            var subsites = await new SiteEnumerationService(_sessions).GetSubsitesAsync(profile, siteUrl, ct);
-            siteUrls.AddRange(subsites.IsSuccess ? subsites.Value!.Subsites.Select(s => s.Url) : throw new InvalidOperationException(subsites.Error));
-        }
-
         var root = new StorageNode { NodeType = StorageNodeType.Site, Name = siteUrl, Url = siteUrl };
-        foreach (var url in siteUrls)
+        foreach (var url in await SiteEnumerationService.SiteUrlsAsync(_sessions, profile, siteUrl, includeSubsites, ct))
         {
             var ctx = await _sessions.GetOrCreateSiteContextAsync(profile, url, ct);
             var libraries = await CollectStorageAsync(ctx, options, progress, ct);

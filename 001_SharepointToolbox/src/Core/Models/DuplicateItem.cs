@@ -13,6 +13,11 @@ public sealed class DuplicateItem
     public string FileUrl { get; init; } = string.Empty;
     public string FileRef { get; init; } = string.Empty;
     public long FileSizeBytes { get; init; }
-    public string? ContentHash { get; init; }
+    public string? ContentHash { get; set; }
     public string LibraryName { get; init; } = string.Empty;
+    public DateTime Created { get; init; }
+    public DateTime Modified { get; init; }
+    /// <summary>Of a folder: the folders and files directly in it; null for a file.</summary>
+    public int? SubFolderCount { get; init; }
+    public int? DirectFileCount { get; init; }
 }

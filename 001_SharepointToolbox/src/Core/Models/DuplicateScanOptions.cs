@@ -9,4 +9,19 @@ public record DuplicateScanOptions(
     bool CompareBySize,
     bool CompareByHash,
     bool IncludeSystemLibraries,
-    bool DetectCrossLibrary);
+    bool DetectCrossLibrary)
+{
+    public DuplicatesScanMode Mode { get; init; }
+
+    /// <summary>
+    /// Flags choose which properties must also match for items to count as duplicates.
+    /// </summary>
+    public bool MatchSize { get; init; }
+    public bool MatchCreated { get; init; }
+    public bool MatchModified { get; init; }
+    public bool MatchSubfolderCount { get; init; }
+    public bool MatchFileCount { get; init; }
+    public bool IncludeSubsites { get; init; }
+    /// <summary>A library's title, or "All".</summary>
+    public string Library { get; init; } = "All";
+}

@@ -106,18 +106,18 @@ public partial class DuplicatesViewModel : FeatureViewModelBase
 
             Results.Clear();
             var flatRows = result.Value!
-                .SelectMany(g => g.Items.Select(item => new DuplicateRow
+                .SelectMany(g => g.Instances.Select(item => new DuplicateRow
                 {
-                    GroupName   = g.GroupName,
-                    Name        = item.Item.Name,
-                    Path        = item.Item.Url,
-                    Library     = item.Item.Library,
-                    SizeBytes   = item.Item.SizeBytes == 0 ? null : item.Item.SizeBytes,
-                    Created     = item.Item.Created  == DateTime.MinValue ? null : item.Item.Created,
-                    Modified    = item.Item.Modified == DateTime.MinValue ? null : item.Item.Modified,
+                    GroupName   = g.Name,
+                    Name        = item.FileName,
+                    Path        = item.FileUrl,
+                    Library     = item.LibraryName,
+                    SizeBytes   = item.FileSizeBytes == 0 ? null : item.FileSizeBytes,
+                    Created     = item.Created  == DateTime.MinValue ? null : item.Created,
+                    Modified    = item.Modified == DateTime.MinValue ? null : item.Modified,
                     FolderCount = item.SubFolderCount,
                     FileCount   = item.DirectFileCount,
-                    GroupSize   = g.Items.Count,
+                    GroupSize   = g.Instances.Count,
                 }))
                 .ToList();
 

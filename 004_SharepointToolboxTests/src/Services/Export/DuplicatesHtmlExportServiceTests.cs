@@ -26,8 +26,8 @@ public class DuplicatesHtmlExportServiceTests
     {
         var groups = new List<DuplicateGroup>
         {
-            new DuplicateGroup { Name = "report.docx", Count = 3, Wasted = 4096 },
-            new DuplicateGroup { Name = "budget.xlsx", Count = 2, Wasted = 1024 }
+            new DuplicateGroup { Name = "report.docx", InstanceCount = 3, Wasted = 4096 },
+            new DuplicateGroup { Name = "budget.xlsx", InstanceCount = 2, Wasted = 1024 }
         }.AsReadOnly();
         var html = DuplicatesHtmlExportService.BuildHtml(groups);
         Assert.Contains("report.docx", html);

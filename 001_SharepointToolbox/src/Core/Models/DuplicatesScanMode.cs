@@ -1,0 +1,7 @@
+namespace SharepointToolbox.Core.Models;
+
+public enum DuplicatesScanMode
+{
+    FileDuplicates,
+    FolderDuplicates
+}
