@@ -79,8 +79,7 @@ public partial class PermissionsViewModel : FeatureViewModelBase
         _export = export;
         ExportCsvCommand  = new AsyncRelayCommand(ExportCsvAsync);
         ExportHtmlCommand = new AsyncRelayCommand(ExportHtmlAsync);
-        // The picker is only available while IncludeSubsites is true. Nothing here calls
-        // NotifyCanExecuteChanged when that flag changes.
+        // The picker is only available while IncludeSubsites is true.
         OpenSitePickerCommand = new RelayCommand(
             () => OpenSitePickerDialog?.Invoke(),
             () => IncludeSubsites);
@@ -88,6 +87,8 @@ public partial class PermissionsViewModel : FeatureViewModelBase
         // again.
         SelectedSites.CollectionChanged += (_, _) => OnPropertyChanged(nameof(SitesSelectedLabel));
     }
+
+    partial void OnIncludeSubsitesChanged(bool value) => OpenSitePickerCommand.NotifyCanExecuteChanged();
 
     protected override async Task RunOperationAsync(CancellationToken ct, IProgress<OperationProgress> progress)
     {
