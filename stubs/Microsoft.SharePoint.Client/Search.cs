@@ -80,11 +80,8 @@ internal static class SearchIndex
             ["Path"] = path,
             ["Title"] = title,
             ["SPWebUrl"] = web.Url,
-            ["SPSiteUrl"] = web.Site.Url,
             ["SiteTitle"] = web.Title,
-            ["SiteId"] = web.Site.SiteId.ToString(),
-            ["WebId"] = web.Id.ToString(),
-            ["WebTemplate"] = web.WebTemplate
+            ["SiteId"] = web.Site.SiteId.ToString()
         };
 
     private static Dictionary<string, object?> ItemRow(ItemData item)
@@ -97,16 +94,14 @@ internal static class SearchIndex
             values.GetValueOrDefault("Title") as string ?? Path.GetFileNameWithoutExtension(name));
         var extension = item.IsFolder ? null : Path.GetExtension(name)?.TrimStart('.').ToLowerInvariant();
         row["FileName"] = name;
-        row["FileExtension"] = row["FileType"] = extension;
-        row["IsContainer"] = item.IsFolder;
+        row["FileExtension"] = extension;
         row["IsDocument"] = item.FileRef != null && !item.IsFolder;
         row["Size"] = values.GetValueOrDefault("File_x0020_Size");
-        row["Author"] = row["CreatedBy"] = (values.GetValueOrDefault("Author") as FieldUserValue)?.LookupValue;
+        row["Author"] = (values.GetValueOrDefault("Author") as FieldUserValue)?.LookupValue;
         row["ModifiedBy"] = (values.GetValueOrDefault("Editor") as FieldUserValue)?.LookupValue;
         row["Created"] = values.GetValueOrDefault("Created");
-        row["LastModifiedTime"] = row["Modified"] = row["Write"] = values.GetValueOrDefault("Modified");
+        row["LastModifiedTime"] = row["Modified"] = values.GetValueOrDefault("Modified");
         row["ListItemId"] = item.Id;
-        row["ListId"] = item.List.Id.ToString();
         row["LibraryName"] = item.List.Title;
         row["FileRef"] = item.FileRef;
         row["UniqueId"] = values.GetValueOrDefault("UniqueId");

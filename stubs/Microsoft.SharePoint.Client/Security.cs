@@ -73,8 +73,6 @@ namespace Microsoft.SharePoint.Client
         internal User(ClientRuntimeContext context, PrincipalData data) : base(context, data)
         {
         }
-
-        public string Email => Data.Email;
     }
 
     public sealed class Group : Principal

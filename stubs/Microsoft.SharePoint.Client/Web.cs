@@ -39,8 +39,6 @@ public sealed class Web : SecurableObject
     public Guid Id => data.Id;
     public string Title => data.Title;
     public string Url => data.Url;
-    public string ServerRelativeUrl => data.ServerRelativeUrl;
-    public string WebTemplate => data.WebTemplate;
     public ListCollection Lists => new(Context, data.Lists.Select(l => new List(Context, l)));
     public WebCollection Webs => new(Context, data.Webs.Select(w => new Web(Context, w)));
 
@@ -256,7 +254,7 @@ public sealed class File : ClientObject
     /// <summary>The user in the item's Author field.</summary>
     public User? Author => data!.Values.GetValueOrDefault("Author") is FieldUserValue author
         ? new User(Context, data.List.Web.Site.Users.FirstOrDefault(u => u.Id == author.LookupId) ??
-                            new PrincipalData { Id = author.LookupId, Title = author.LookupValue ?? "", Email = author.Email ?? "" })
+                            new PrincipalData { Id = author.LookupId, Title = author.LookupValue ?? "" })
         : null;
 }
 
@@ -372,11 +370,9 @@ public sealed class FieldUserValue
 {
     public int LookupId { get; set; }
     public string? LookupValue { get; set; }
-    public string? Email { get; set; }
 }
 
 public sealed class FieldUrlValue
 {
     public string Url { get; set; } = "";
-    public string? Description { get; set; }
 }
