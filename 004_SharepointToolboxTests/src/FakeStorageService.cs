@@ -15,6 +15,6 @@ internal sealed class FakeStorageService : IStorageService
     public Task<IReadOnlyList<StorageNode>> CollectStorageAsync(ClientContext ctx, StorageScanOptions options, IProgress<OperationProgress> progress, CancellationToken ct) =>
         Task.FromResult<IReadOnlyList<StorageNode>>(ResultToReturn.Children);
 
-    public Task<StorageNode> ScanStorageAsync(string tenantUrl, string clientId, string siteUrl, bool perLibrary, bool includeSubsites,
+    public Task<StorageNode> ScanStorageAsync(TenantProfile profile, string siteUrl, bool perLibrary, bool includeSubsites,
         int folderDepth, IProgress<OperationProgress> progress, CancellationToken ct) => Task.FromResult(ResultToReturn);
 }

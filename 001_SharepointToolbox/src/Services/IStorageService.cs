@@ -22,13 +22,12 @@ public interface IStorageService
         CancellationToken ct);
 
     /// <summary>
-    /// Signs in to the tenant with its app and returns a root whose children are the site and,
+    /// Signs in as the profile says and returns a root whose children are the site and,
     /// with includeSubsites, its subsites; a site's children are its libraries when perLibrary,
     /// with their folders down to folderDepth (0 for all).
     /// </summary>
     Task<StorageNode> ScanStorageAsync(
-        string tenantUrl,
-        string clientId,
+        TenantProfile profile,
         string siteUrl,
         bool perLibrary,
         bool includeSubsites,

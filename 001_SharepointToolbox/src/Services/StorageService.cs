@@ -13,10 +13,9 @@ public class StorageService : IStorageService
         _sessions = sessions;
     }
 
-    public async Task<StorageNode> ScanStorageAsync(string tenantUrl, string clientId, string siteUrl,
+    public async Task<StorageNode> ScanStorageAsync(TenantProfile profile, string siteUrl,
         bool perLibrary, bool includeSubsites, int folderDepth, IProgress<OperationProgress> progress, CancellationToken ct)
     {
-        var profile = new TenantProfile { TenantUrl = tenantUrl, ClientId = clientId };
         var options = new StorageScanOptions(perLibrary, includeSubsites, folderDepth);
         var root = new StorageNode { NodeType = StorageNodeType.Site, Name = siteUrl, Url = siteUrl };
         foreach (var url in await SiteEnumerationService.SiteUrlsAsync(_sessions, profile, siteUrl, includeSubsites, ct))

@@ -53,6 +53,7 @@ public class DuplicatesJobsTests
         var vm = await ScanAsync(vm => typeof(DuplicatesViewModel).GetProperty(criterion)!.SetValue(vm, vm.ModeFolders = true));
 
         Assert.Equal(["2024: /Shared Documents/Plans/2024 1000 0 1", "2024: /Archive/2024 1000 0 1"], Rows(vm));
+        Assert.Equal($"1 {vm.Loc["tab.duplicates.col.group"]} group(s)", vm.StatusMessage);
     }
 
     [Fact]

@@ -17,10 +17,7 @@ public class StorageJobsTests
 {
     private static async Task<StorageViewModel> ScanAsync(bool perLibrary, int depth, bool subsites)
     {
-        var sessions = new SessionManager();
-        // The tab passes the tenant URL and app, and the scan reuses the tenant's session.
-        await sessions.GetOrCreateContextAsync(StandIn.Profile);
-        var vm = new StorageViewModel(new StorageService(sessions), new StorageCsvExportService(), new StorageHtmlExportService())
+        var vm = new StorageViewModel(new StorageService(new SessionManager()), new StorageCsvExportService(), new StorageHtmlExportService())
         {
             SiteUrl = "https://contoso.sharepoint.com/sites/hr", PerLibrary = perLibrary, FolderDepth = depth, IncludeSubsites = subsites
         };

@@ -133,7 +133,7 @@ public partial class DuplicatesViewModel : FeatureViewModelBase
             }
 
             foreach (var r in flatRows) Results.Add(r);
-            StatusMessage = $"{Results.Count} {_loc["tab.duplicates.col.group"]} group(s)";
+            StatusMessage = $"{result.Value!.Count} {_loc["tab.duplicates.col.group"]} group(s)";
         }
         catch (Exception ex)
         {

@@ -72,7 +72,7 @@ public partial class StorageViewModel : FeatureViewModelBase
         var depth = IsMaxDepth ? 0 : FolderDepth;
 
         var root = await _storageService.ScanStorageAsync(
-            profile.TenantUrl, profile.ClientId, site,
+            profile, site,
             lib, subsites, depth, progress, ct);
 
         // Results is cleared only after the scan returns, so a failed or cancelled scan keeps the
