@@ -21,6 +21,7 @@ public class StartTests
         await new ProfileRepository(Path.Combine(folder, "profiles.json")).SaveAsync([StandIn.Profile]);
 
         var main = await SPBackup.Program.ComposeAsync(settings);
+        main.Permissions.SelectedSites.Add(new("https://fabrikam.sharepoint.com", "Fabrikam"));
         main.Profiles.SelectedProfile = Assert.Single(main.Profiles.Profiles);
         main.Search.SiteUrl = "https://contoso.sharepoint.com/sites/hr";
         await main.Search.RunCommand.ExecuteAsync(null);
@@ -28,6 +29,7 @@ public class StartTests
         Assert.All([main.Permissions.CurrentProfile, main.Storage.CurrentProfile, main.Search.CurrentProfile, main.Duplicates.CurrentProfile],
             profile => Assert.Equal(StandIn.Profile, profile));
         Assert.Equal(6, main.Search.Results.Count);
+        Assert.Empty(main.Permissions.SelectedSites);
         Directory.Delete(folder, recursive: true);
     }
 }

@@ -70,9 +70,11 @@ public class DuplicatesService : IDuplicatesService
         if (options.DetectCrossLibrary)
         {
             // Search rows carry LibraryName "Search" and ListId 0, so they match list items only
-            // through name, size or hash.
-            allItems.AddRange(await ScanSearchIndexAsync(
-                ctx, allItems.Count, options, progress, ct));
+            // through name, size or hash. Files already read from the lists are left out, so none
+            // pairs with itself.
+            var listed = allItems.Select(i => i.FileUrl).ToHashSet(StringComparer.OrdinalIgnoreCase);
+            allItems.AddRange((await ScanSearchIndexAsync(
+                ctx, allItems.Count, options, progress, ct)).Where(i => !listed.Contains(i.FileUrl)));
         }
 
         if (options.CompareByHash)

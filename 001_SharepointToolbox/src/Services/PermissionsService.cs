@@ -20,7 +20,7 @@ public partial class PermissionsService : IPermissionsService
 
         // Site level
         var web = ctx.Web;
-        ctx.Load(web, w => w.Title, w => w.Url);
+        ctx.Load(web, w => w.Title, w => w.Url, w => w.HasUniqueRoleAssignments);
         // Member and bindings are loaded together with the assignments, so ExtractPermissionsAsync
         // can read them without another load.
         ctx.Load(web.RoleAssignments, ras => ras.Include(ra => ra.Member, ra => ra.RoleDefinitionBindings));
@@ -75,7 +75,7 @@ public partial class PermissionsService : IPermissionsService
 
     /// <summary>
     /// Produces one entry per role assignment, plus one per user of a group when
-    /// IncludeGroupMembers is set. Every entry is marked Direct, not inherited, and unique.
+    /// IncludeGroupMembers is set. Every entry is marked Direct, and inherited or unique as its object.
     /// </summary>
     private async Task<IEnumerable<PermissionEntry>> ExtractPermissionsAsync(
         Microsoft.SharePoint.Client.ClientContext ctx,
@@ -119,8 +119,8 @@ public partial class PermissionsService : IPermissionsService
                 PermissionLevels = string.Join(", ", roleNames),
                 GrantedThrough = "Direct",
                 Source = "Site",
-                IsInherited = false,
-                HasUniquePermissions = true,
+                IsInherited = !obj.HasUniqueRoleAssignments,
+                HasUniquePermissions = obj.HasUniqueRoleAssignments,
                 AuditFlags = auditFlags
             });
 
@@ -151,8 +151,8 @@ public partial class PermissionsService : IPermissionsService
                         PermissionLevels = string.Join(", ", roleNames),
                         GrantedThrough = $"Group: {group.Title}",
                         Source = "Site",
-                        IsInherited = false,
-                        HasUniquePermissions = true,
+                        IsInherited = !obj.HasUniqueRoleAssignments,
+                        HasUniquePermissions = obj.HasUniqueRoleAssignments,
                         AuditFlags = flags
                     });
                 }

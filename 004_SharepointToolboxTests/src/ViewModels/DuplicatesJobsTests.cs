@@ -77,6 +77,7 @@ public class DuplicatesJobsTests
         Assert.Equal(["/sites/hr/Shared Documents/report.docx", "/sites/hr/Shared Documents/Plans/2024/report.docx"],
             Assert.Single(byHash.Value!).Instances.Select(i => i.FileRef));
         Assert.Contains(fromSubsite.Value!, g => g.Name == "report.docx" && g.InstanceCount == 3 && g.Instances.All(i => i.LibraryName == "Search"));
+        Assert.DoesNotContain(fromSubsite.Value!, g => g.Name == "plan.pdf");
     }
 
     [Fact]

@@ -47,11 +47,21 @@ public class PermissionsJobsTests
             "List Payroll: Alice Full Control Direct User"], await ScanAsync(vm));
         Assert.Equal(vm.Loc.FormatString("status.completed.results", "5"), vm.StatusMessage);
 
+        // With inherited permissions read, the libraries that inherit say so.
+        vm.IncludeInherited = true;
+        await ScanAsync(vm);
+        Assert.All(vm.Results, e => Assert.Equal(e.ObjectType == "List" && e.Title != "Payroll", e.IsInherited && !e.HasUniquePermissions));
+        vm.IncludeInherited = false;
+
         vm.IncludeSubsites = true;
         Assert.Equal(["Site HR Team: Bob Read Direct User"], (await ScanAsync(vm)).Skip(5));
 
         vm.SelectedSites.Add(new SiteInfo("https://contoso.sharepoint.com/sites/finance", "Finance"));
         Assert.Equal(["Site Finance: Alice Read Direct User"], await ScanAsync(vm));
+
+        vm.SelectedSites.Add(new SiteInfo("https://fabrikam.sharepoint.com", "Fabrikam"));
+        Assert.Equal(["Site Finance: Alice Read Direct User"], await ScanAsync(vm));
+        Assert.StartsWith(vm.Loc.FormatString("status.failed", "Fabrikam: "), vm.StatusMessage);
     }
 
     [Theory]

@@ -51,7 +51,7 @@ public class SearchJobsTests
     }
 
     [Fact]
-    public async Task Search_InvalidRegex_StopsBeforeAnyRequest()
+    public async Task Search_InvalidRegex_StopsBeforeAnyRequest_AndAFailedSearchSaysSo()
     {
         var sessions = new SessionManager();
 
@@ -59,6 +59,9 @@ public class SearchJobsTests
 
         Assert.StartsWith("Invalid regex:", vm.StatusMessage);
         Assert.False(sessions.IsAuthenticated(StandIn.Profile.TenantUrl));
+
+        // A profile with no app id is refused at sign-in.
+        Assert.StartsWith("Failed:", (await SearchAsync(vm => vm.SetCurrentProfile(StandIn.Profile with { ClientId = "" }))).StatusMessage);
     }
 
     [Fact]

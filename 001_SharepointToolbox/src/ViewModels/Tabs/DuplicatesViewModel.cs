@@ -135,9 +135,9 @@ public partial class DuplicatesViewModel : FeatureViewModelBase
             foreach (var r in flatRows) Results.Add(r);
             StatusMessage = $"{result.Value!.Count} {_loc["tab.duplicates.col.group"]} group(s)";
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            // Any exception, including cancellation thrown by the service, ends up only in the
+            // Any other exception than cancellation, which the base reports, ends up only in the
             // status text.
             StatusMessage = $"Failed: {ex.Message}";
         }

@@ -138,6 +138,7 @@ public partial class PermissionsViewModel : FeatureViewModelBase
 
             var siteCount = sitesToScan.Count;
             var allEntries = new List<PermissionEntry>();
+            var failures = new List<string>();
 
             // 2. Scan each site
             for (int idx = 0; idx < siteCount; idx++)
@@ -148,11 +149,11 @@ public partial class PermissionsViewModel : FeatureViewModelBase
 
                 var siteInfo = sitesToScan[idx];
                 // Wraps progress so each message gets a site prefix, e.g. "[2/4] Team A -- ...".
-                // idx is declared in the for statement, so the lambda sees a later value if it
-                // runs after idx changes.
+                // The site number is copied, since the lambda may run after idx has moved on.
+                var siteNumber = idx + 1;
                 var siteProgress = new Progress<OperationProgress>(p =>
                     progress.Report(p with { Message =
-                        $"[{idx + 1}/{siteCount}] {siteInfo.Title} -- {(p.Message ?? Loc["status.processing"])}" }));
+                        $"[{siteNumber}/{siteCount}] {siteInfo.Title} -- {(p.Message ?? Loc["status.processing"])}" }));
 
                 Result<IReadOnlyList<PermissionEntry>> scanResult;
                 if (ScanFolders)
@@ -162,10 +163,12 @@ public partial class PermissionsViewModel : FeatureViewModelBase
                     scanResult = await _permissionsService.ScanSitePermissionsAsync(
                         CurrentProfile, siteInfo.Url, IncludeInherited, ct, siteProgress);
 
-                // A failed site scan is skipped silently. The run still reports success with the
-                // entries from the other sites.
+                // A failed site scan is skipped; the entries of the other sites are shown, and the
+                // status names the sites that failed.
                 if (scanResult.IsSuccess)
                     allEntries.AddRange(scanResult.Value!);
+                else
+                    failures.Add($"{siteInfo.Title}: {scanResult.Error}");
             }
 
             if (ct.IsCancellationRequested)
@@ -179,9 +182,11 @@ public partial class PermissionsViewModel : FeatureViewModelBase
             foreach (var entry in allEntries)
                 Results.Add(entry);
 
-            StatusMessage = Loc.FormatString("status.completed.results", Results.Count.ToString());
+            StatusMessage = failures.Count == 0
+                ? Loc.FormatString("status.completed.results", Results.Count.ToString())
+                : Loc.FormatString("status.failed", string.Join("; ", failures));
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             StatusMessage = Loc.FormatString("status.failed", ex.Message);
         }
@@ -198,6 +203,7 @@ public partial class PermissionsViewModel : FeatureViewModelBase
 
         // SiteUrl is a text box with no resolver — preserved across profile switches (#5).
         Results.Clear();
+        SelectedSites.Clear();
     }
 
     // ------------------------------------------------------------------ //

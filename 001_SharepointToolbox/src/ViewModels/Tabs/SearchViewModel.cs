@@ -141,8 +141,6 @@ public partial class SearchViewModel : FeatureViewModelBase
             var searchResult = await _searchService.SearchAsync(
                 CurrentProfile, SiteUrl, criteria, compiledRegex, ct, progress);
 
-            // A failed search result leaves allResults empty, and the run still reports
-            // "completed" with 0 results.
             if (searchResult.IsSuccess)
                 allResults.AddRange(searchResult.Value!);
 
@@ -152,13 +150,16 @@ public partial class SearchViewModel : FeatureViewModelBase
                 return;
             }
 
+            // A failed search keeps the earlier results and shows its error.
+            if (searchResult.IsFailure) { StatusMessage = $"Failed: {searchResult.Error}"; return; }
+
             Results.Clear();
             foreach (var r in allResults)
                 Results.Add(r);
 
             StatusMessage = $"Search completed. {Results.Count} result(s).";
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             StatusMessage = $"Failed: {ex.Message}";
         }
