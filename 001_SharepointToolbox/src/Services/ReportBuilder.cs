@@ -29,7 +29,8 @@ public static class ReportBuilder
         $"<div class=\"dup-group\"><h2>{Encode(name)}</h2><p>{Encode(summary)}</p>{Table(["Name", "Path", "Details"], rows)}</div>";
 
     /// <summary>
-    /// The found files, with a box that hides the rows not containing its text.
+    /// The found files, with a box that hides the rows not containing its text, and headers that
+    /// sort the rows by their column.
     /// </summary>
     public static string BuildSearchHtml(ReportOptions? options, IEnumerable<SearchRow> rows) =>
         Page("File search report", options,
@@ -40,7 +41,10 @@ public static class ReportBuilder
                 $"{r.Created:yyyy-MM-dd}", $"{r.Modified:yyyy-MM-dd}"
             })),
             "<script>function filterRows(text){text=text.toLowerCase();document.querySelectorAll('table.report tbody tr')" +
-            ".forEach(r=>r.hidden=!r.textContent.toLowerCase().includes(text))}</script>");
+            ".forEach(r=>r.hidden=!r.textContent.toLowerCase().includes(text))}" +
+            "function sortRows(c){const b=document.querySelector('table.report tbody');[...b.rows].sort((x,y)=>x.cells[c].textContent" +
+            ".localeCompare(y.cells[c].textContent,undefined,{numeric:true})).forEach(r=>b.append(r))}" +
+            "document.querySelectorAll('table.report th').forEach((h,c)=>h.onclick=()=>sortRows(c))</script>");
 
     /// <summary>
     /// Bytes in the largest unit that keeps one or more: 1536 gives "1.5 KB"; null gives "".

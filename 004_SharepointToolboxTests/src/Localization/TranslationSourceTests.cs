@@ -24,6 +24,8 @@ public class TranslationSourceTests : IDisposable
 
     public void Dispose()
     {
+        // The singleton's own culture is also the default of every thread, so it is restored too.
+        TranslationSource.Instance.CurrentCulture = _savedUi;
         CultureInfo.CurrentCulture = _savedCulture;
         CultureInfo.CurrentUICulture = _savedUi;
     }
@@ -93,10 +95,12 @@ public class TranslationSourceTests : IDisposable
         CultureInfo.CurrentUICulture = new CultureInfo("en-US");
         var source = TranslationSource.Instance;
         PropertyChangedEventArgs? captured = null;
-        // The handler stays subscribed after the test because the instance is a singleton.
-        source.PropertyChanged += (_, e) => captured = e;
+        // The handler is removed again, since the instance is a singleton.
+        PropertyChangedEventHandler handler = (_, e) => captured = e;
+        source.PropertyChanged += handler;
 
         source.CurrentCulture = new CultureInfo("fr-FR");
+        source.PropertyChanged -= handler;
 
         Assert.NotNull(captured);
         // An empty property name tells WPF bindings that every indexed string changed, not one
@@ -114,11 +118,13 @@ public class TranslationSourceTests : IDisposable
         Assert.Equal(new CultureInfo("en-US"), source.CurrentCulture);
 
         int firedCount = 0;
-        source.PropertyChanged += (_, _) => firedCount++;
+        PropertyChangedEventHandler handler = (_, _) => firedCount++;
+        source.PropertyChanged += handler;
 
         // An equal but distinct CultureInfo must still count as unchanged, so equality, not
         // reference, is compared.
         source.CurrentCulture = new CultureInfo("en-US");
+        source.PropertyChanged -= handler;
 
         Assert.Equal(0, firedCount);
     }

@@ -12,13 +12,11 @@ public class DuplicatesHtmlExportServiceTests
     [Fact]
     public void BuildHtml_WithGroups_ContainsGroupCards()
     {
-        // The list is empty, so "dup-group" must come from fixed markup such as a style rule, not
-        // from a rendered group.
-        var groups = new List<DuplicateGroup>()
+        var groups = new List<DuplicateGroup> { new DuplicateGroup { Name = "report.docx", InstanceCount = 2 } }
             .AsReadOnly();
         var html = DuplicatesHtmlExportService.BuildHtml(groups);
         Assert.Contains("<!DOCTYPE html>", html);
-        Assert.Contains("dup-group", html);
+        Assert.Contains("<div class=\"dup-group\"><h2>report.docx</h2><p>2 copies", html);
     }
 
     [Fact]

@@ -76,11 +76,9 @@ public class SearchExportServiceTests
             new SearchResult { Title = "test.pdf", SiteUrl = "https://contoso.sharepoint.com" }
         };
 
-        // Despite the test name, only the filter input id is asserted here, the same check as the
-        // next test.
         var html = SearchExportService.BuildHtml(results);
 
-        Assert.Contains("filterInput", html);
+        Assert.Contains("function sortRows(", html);
     }
 
     [Fact]
