@@ -33,8 +33,7 @@ public class TranslationSourceTests : IDisposable
     [Fact]
     public void Instance_IsSameInstance_OnMultipleAccesses()
     {
-        // The singleton is shared by every test, so culture changes made here persist into other
-        // tests using it.
+        // The singleton is shared by every test, so Dispose restores the culture it was given.
         var a = TranslationSource.Instance;
         var b = TranslationSource.Instance;
         Assert.Same(a, b);
