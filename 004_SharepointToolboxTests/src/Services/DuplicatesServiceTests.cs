@@ -4,7 +4,7 @@ namespace SharepointToolbox.Tests.Services;
 
 /// <summary>
 /// Tests for DuplicatesService. The key-building logic is tested in isolation;
-/// the scan tests require a live SharePoint tenant and are skipped until Plan 03-04 validates the live implementation.
+/// the scan tests require a live SharePoint tenant and are skipped.
 /// </summary>
 public class DuplicatesServiceTests
 {
@@ -100,20 +100,20 @@ public class DuplicatesServiceTests
         };
     }
 
-    [Fact(Skip = "Requires live CSOM context — covered by Plan 03-04 implementation")]
+    [Fact(Skip = "Requires live CSOM context")]
     public Task ScanDuplicatesAsync_Files_GroupsByCompositeKey()
     {
         // Verifies: DuplicatesService.ScanDuplicatesAsync with the real ClientContext groups
         // files that share (name, size, created, modified) into one DuplicateGroup.
-        // Requires: mock or live ClientContext — deferred to Plan 03-04 integration tests.
+        // Requires: mock or live ClientContext — deferred to integration tests.
         return Task.CompletedTask;
     }
 
-    [Fact(Skip = "Requires live CSOM context — covered by Plan 03-04 implementation")]
+    [Fact(Skip = "Requires live CSOM context")]
     public Task ScanDuplicatesAsync_Folders_UsesCamlFSObjType1()
     {
         // Verifies; DuplicatesService with includeFolders=true builds a CAML query containing FSObjType=1.
-        // Requires: mock or live ClientContext — deferred to Plan 03-04 integration tests.
+        // Requires: mock or live ClientContext — deferred to integration tests.
         return Task.CompletedTask;
     }
 }

@@ -9,7 +9,7 @@ namespace SharepointToolbox.Tests.Services;
 public class PermissionEntryClassificationTests
 {
     // ------------------------------------------------------------------
-    // External user detection (PERM-06) — tests the predicate directly
+    // External user detection — tests the predicate directly
     // ------------------------------------------------------------------
 
     [Fact]
@@ -29,7 +29,7 @@ public class PermissionEntryClassificationTests
     }
 
     // ------------------------------------------------------------------
-    // Flat-entry 3 x 3 matrix invariants — PERM-02
+    // Flat-entry invariants
     // ------------------------------------------------------------------
 
     [Fact]
@@ -71,7 +71,7 @@ public class PermissionEntryClassificationTests
     }
 
     // ------------------------------------------------------------------
-    // Sharing-links security group detection (PERM-07)
+    // Sharing-links security group detection
     // ------------------------------------------------------------------
 
     [Fact]

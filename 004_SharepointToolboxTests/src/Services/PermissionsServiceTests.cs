@@ -14,14 +14,14 @@ public class PermissionsServiceTests
     /// Skipped: the scan needs a connected client context, so only its intended behaviour is
     /// recorded here.
     /// </summary>
-    [Fact(Skip = "Requires live CSOM context — covered by Plan 02 implementation")]
+    [Fact(Skip = "Requires live CSOM context")]
     public async Task ScanSiteAsync_ReturnsPermissionEntries_ForMockedSite()
     {
         // Verifies (via mocked ClientContext): ScanSiteAsync returns flat PermissionEntry items
         // for role assignments, group-sourced, and item-level permissions.
         // Requires: mock ClientContext, Web, Group, Role, RoleDefinition objects.
         // This test structure is defined but requires a real SharePoint context or
-        // a complete CSOM mock — deferred to Plan 02 integration verification.
+        // a complete CSOM mock — deferred to integration verification.
         await Task.CompletedTask;
     }
 
@@ -29,7 +29,7 @@ public class PermissionsServiceTests
     /// Records the rule that, with inherited permissions off, only items with unique role
     /// assignments are reported.
     /// </summary>
-    [Fact(Skip = "Requires live CSOM context — covered by Plan 02 implementation")]
+    [Fact(Skip = "Requires live CSOM context")]
     public async Task ScanSiteAsync_WithIncludeInheritedFalse_SkipsItemsWithoutUniquePermissions()
     {
         // Verifies: when includeInherited = false, items with HasUniqueRoleAssignments = false are skipped.

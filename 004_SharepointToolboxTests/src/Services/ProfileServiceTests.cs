@@ -106,7 +106,7 @@ public class ProfileServiceTests : IDisposable
     }
 
     // -----------------------------------------------------------------------
-    // Task 2: CRUD wrapper tests — AddProfileAsync, RenameProfileAsync, DeleteProfileAsync
+    // CRUD wrapper tests — AddProfileAsync, RenameProfileAsync, DeleteProfileAsync
     // -----------------------------------------------------------------------
 
     [Fact]

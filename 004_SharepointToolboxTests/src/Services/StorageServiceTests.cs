@@ -7,10 +7,10 @@ namespace SharepointToolbox.Tests.Services;
 public class StorageServiceTests
 {
     // Integration test stubs for CollectStorageAsync — require live CSOM context.
-    [Fact(Skip = "Requires live CSOM context — covered by Plan 03-02 implementation")]
+    [Fact(Skip = "Requires live CSOM context")]
     public Task CollectStorageAsync_ReturnsLibraryNodes_ForDocumentLibraries() => Task.CompletedTask;
 
-    [Fact(Skip = "Requires live CSOM context — covered by Plan 03-02 implementation")]
+    [Fact(Skip = "Requires live CSOM context")]
     public Task CollectStorageAsync_WithFolderDepth1_ReturnsSubfolderNodes() => Task.CompletedTask;
 
     [Fact]

@@ -29,7 +29,7 @@ public class FeatureViewModelBaseTests
         }
     }
 
-    // ----- OP-04: IsRunning lifecycle -----
+    // ----- IsRunning lifecycle -----
 
     [Fact]
     public async Task IsRunning_IsTrueWhileOperationExecutes_ThenFalseAfterCompletion()
@@ -54,7 +54,7 @@ public class FeatureViewModelBaseTests
         Assert.False(vm.IsRunning, "IsRunning should be false after operation completes");
     }
 
-    // ----- OP-01: Progress reporting -----
+    // ----- Progress reporting -----
 
     [Fact]
     public async Task ProgressValue_AndStatusMessage_UpdateViaIProgress()
@@ -74,7 +74,7 @@ public class FeatureViewModelBaseTests
         Assert.Equal("item.txt", vm.StatusMessage);
     }
 
-    // ----- OP-05: Cancellation -----
+    // ----- Cancellation -----
 
     [Fact]
     public async Task CancelCommand_DuringOperation_SetsStatusMessageToCancelled()

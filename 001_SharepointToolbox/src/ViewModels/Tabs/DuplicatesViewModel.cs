@@ -146,7 +146,7 @@ public partial class DuplicatesViewModel : FeatureViewModelBase
     protected override void OnTenantSwitched(TenantProfile profile)
     {
         CurrentProfile = profile;
-        // site URL is now user-typed (#5) — switching profiles no longer resets the site.
+        // The site URL is typed by the user, so switching profiles keeps it.
         Results.Clear();
     }
 

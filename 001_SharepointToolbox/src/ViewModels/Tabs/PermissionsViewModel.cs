@@ -43,12 +43,12 @@ public partial class PermissionsViewModel : FeatureViewModelBase
         set { FolderDepth = value ? -1 : 0; OnPropertyChanged(); }
     }
 
-    /// <summary>Export current results to CSV (7-column schema incl. Group Name / Group Type).</summary>
+    /// <summary>Export current results to CSV (8-column schema incl. Group Name / Group Type).</summary>
     public IAsyncRelayCommand ExportCsvCommand { get; }
-    /// <summary>Export current results to HTML report (8-section format per D-02).</summary>
+    /// <summary>Export current results to HTML report (8-section format).</summary>
     public IAsyncRelayCommand ExportHtmlCommand { get; }
 
-    /// <summary>Sites the user has multi-selected from the picker (#6 + #7).</summary>
+    /// <summary>Sites the user has multi-selected from the picker.</summary>
     public ObservableCollection<SiteInfo> SelectedSites { get; } = [];
 
     /// <summary>Command that opens the site picker dialog (only available in subsite mode).</summary>
@@ -114,7 +114,7 @@ public partial class PermissionsViewModel : FeatureViewModelBase
             // selection is ignored and the site is enumerated again.
             if (IncludeSubsites && SelectedSites.Count > 0)
             {
-                // User pre-selected sites via the picker (#6) -- no re-enumerate.
+                // User pre-selected sites via the picker -- no re-enumerate.
                 sitesToScan = SelectedSites.ToList();
             }
             else
@@ -201,7 +201,7 @@ public partial class PermissionsViewModel : FeatureViewModelBase
     {
         _currentProfile = profile;
 
-        // SiteUrl is a text box with no resolver — preserved across profile switches (#5).
+        // SiteUrl is a text box with no resolver — preserved across profile switches.
         Results.Clear();
         SelectedSites.Clear();
     }
@@ -242,7 +242,7 @@ public partial class PermissionsViewModel : FeatureViewModelBase
             e.GrantedThrough
         });
 
-        // H-04: wrap export in its own try to surface write/lock failures distinctly from scan failures.
+        // Wrap export in its own try to surface write/lock failures distinctly from scan failures.
         try
         {
             var result = await _export.ExportCsvAsync(data, path,
@@ -295,7 +295,7 @@ public partial class PermissionsViewModel : FeatureViewModelBase
                 e.GrantedThrough ?? string.Empty)).ToList()
         };
 
-        // H-04: builder or write/report-event may fail; surface message distinct from scan failures.
+        // Builder or write/report-event may fail; surface message distinct from scan failures.
         try
         {
             var html = ReportBuilder.BuildPermissionsHtml(options, [scanResult]);

@@ -48,7 +48,7 @@ public partial class SearchViewModel : FeatureViewModelBase
 
     /// <summary>Export current results to CSV.</summary>
     public IAsyncRelayCommand ExportCsvCommand { get; }
-    /// <summary>Export current results to HTML report (Phase 6 DOCX-04).</summary>
+    /// <summary>Export current results to HTML report.</summary>
     public IAsyncRelayCommand ExportHtmlCommand { get; }
 
     /// <summary>Current tenant profile. Internal — used for reporting only.</summary>
@@ -173,7 +173,7 @@ public partial class SearchViewModel : FeatureViewModelBase
     protected override void OnTenantSwitched(TenantProfile profile)
     {
         CurrentProfile = profile;
-        // site URL is now user-typed (#5) — switching profiles no longer resets the site.
+        // The site URL is typed by the user, so switching profiles keeps it.
         Results.Clear();
     }
 
@@ -205,7 +205,7 @@ public partial class SearchViewModel : FeatureViewModelBase
             r.LastModified.ToString("yyyy-MM-dd")
         });
 
-        // H-04: wrap export in its own try to surface write/lock failures distinctly from scan failures.
+        // Wrap export in its own try to surface write/lock failures distinctly from scan failures.
         try
         {
             var result = await _export.ExportCsvAsync(data, path,
@@ -255,7 +255,7 @@ public partial class SearchViewModel : FeatureViewModelBase
             Path.GetTempPath(),
             $"search-report-{DateTime.Now:yyyyMMdd-HHmmss}.html");
 
-        // H-04: file IO + report-ready event; surface failure as a distinct message.
+        // File IO + report-ready event; surface failure as a distinct message.
         try
         {
             await File.WriteAllTextAsync(path, html);
