@@ -80,7 +80,7 @@ public class DuplicatesService : IDuplicatesService
         if (options.CompareByHash)
             await HashContentsAsync(ctx, allItems, ct);
 
-        var grouped = allItems
+        return allItems
             .GroupBy(item => MakeKey(item, options))
             .Where(g => g.Count() >= 2)
             .Select(g =>
@@ -101,8 +101,6 @@ public class DuplicatesService : IDuplicatesService
             .OrderByDescending(g => g.InstanceCount)
             .ThenBy(g => g.GroupKey)
             .ToList();
-
-        return grouped;
     }
 
     /// <summary>
@@ -242,7 +240,7 @@ public class DuplicatesService : IDuplicatesService
         const int ROW_LIMIT = 500;
         // Paging moves StartRow forward in ROW_LIMIT steps. TrimDuplicates is off so search does
         // not collapse near-identical files before they are grouped here.
-        var ks = new Microsoft.SharePoint.Client.Search.Query.KeywordQuery(ctx)
+        var query = new Microsoft.SharePoint.Client.Search.Query.KeywordQuery(ctx)
         {
             QueryText = "NOT(ContentClass:STS_Web) IsDocument:true", // Filter only files/docs etc.
             RowLimit = ROW_LIMIT,
@@ -257,15 +255,15 @@ public class DuplicatesService : IDuplicatesService
         {
             ct.ThrowIfCancellationRequested();
 
-            var result = searchExecutor.ExecuteQuery(ks);
+            var result = searchExecutor.ExecuteQuery(query);
             await ctx.ExecuteQueryAsync();
 
             // Only the first ResultTable is read; if it is missing or empty, the scan ends.
-            var rows = result.Value.OfType<Microsoft.SharePoint.Client.Search.Query.ResultTable>().FirstOrDefault();
-            if (rows == null || rows.RowCount == 0)
+            var table = result.Value.OfType<Microsoft.SharePoint.Client.Search.Query.ResultTable>().FirstOrDefault();
+            if (table == null || table.RowCount == 0)
                 break;
 
-            foreach (var row in rows.ResultRows)
+            foreach (var row in table.ResultRows)
             {
                 var fileName = row["FileName"]?.ToString() ?? "";
                 var path = row["Path"]?.ToString() ?? "";
@@ -291,10 +289,10 @@ public class DuplicatesService : IDuplicatesService
 
             // A page shorter than ROW_LIMIT is taken as the last one. A full page triggers another
             // request 500 rows further on.
-            if (rows.RowCount < ROW_LIMIT)
+            if (table.RowCount < ROW_LIMIT)
                 break;
 
-            ks.StartRow += ROW_LIMIT;
+            query.StartRow += ROW_LIMIT;
         }
 
         return items;

@@ -48,7 +48,7 @@ public partial class PermissionsService : IPermissionsService
                 scanned++;
                 progress?.Report(new OperationProgress(Current: scanned, Total: total, Message: $"Scanning lists ({scanned}/{total})..."));
 
-                // Lists that inherit permissions are skipped unless ReadAllPermissions is set.
+                // Lists that inherit permissions are skipped unless IncludeInherited is set.
                 if (list.HasUniqueRoleAssignments || options.IncludeInherited)
                 {
                     ctx.Load(list.RoleAssignments, ras => ras.Include(ra => ra.Member, ra => ra.RoleDefinitionBindings));
@@ -75,11 +75,12 @@ public partial class PermissionsService : IPermissionsService
 
     /// <summary>
     /// Produces one entry per role assignment, plus one per user of a group when
-    /// IncludeGroupMembers is set. Every entry is marked Direct, and inherited or unique as its object.
+    /// IncludeGroupMembers is set. An assignment's entry is granted "Direct" and a member's
+    /// "Group: <title>"; each is inherited or unique as its object.
     /// </summary>
     private async Task<IEnumerable<PermissionEntry>> ExtractPermissionsAsync(
         Microsoft.SharePoint.Client.ClientContext ctx,
-        Microsoft.SharePoint.Client.SecurableObject obj,
+        Microsoft.SharePoint.Client.SecurableObject securable,
         string objectType,
         string title,
         string url,
@@ -89,7 +90,7 @@ public partial class PermissionsService : IPermissionsService
     {
         var entries = new List<PermissionEntry>();
 
-        foreach (var ra in obj.RoleAssignments)
+        foreach (var ra in securable.RoleAssignments)
         {
             var member = ra.Member;
             var roleDefs = ra.RoleDefinitionBindings;
@@ -119,8 +120,8 @@ public partial class PermissionsService : IPermissionsService
                 PermissionLevels = string.Join(", ", roleNames),
                 GrantedThrough = "Direct",
                 Source = "Site",
-                IsInherited = !obj.HasUniqueRoleAssignments,
-                HasUniquePermissions = obj.HasUniqueRoleAssignments,
+                IsInherited = !securable.HasUniqueRoleAssignments,
+                HasUniquePermissions = securable.HasUniqueRoleAssignments,
                 AuditFlags = auditFlags
             });
 
@@ -133,11 +134,10 @@ public partial class PermissionsService : IPermissionsService
 
                 foreach (var user in group.Users)
                 {
-                    var r = roleNames;
                     // For group members, admin is judged by the role name "Full Control", not by
                     // RoleTypeKind as for the assignment itself, so the two flags can differ.
-                    bool admin = r.Contains("Full Control");
-                    var flags = options.FlagLimitedAccess && r.Count == 1 && r[0] == "Limited Access" ? "Limited Access only" :
+                    bool admin = roleNames.Contains("Full Control");
+                    var flags = options.FlagLimitedAccess && roleNames.Count == 1 && roleNames[0] == "Limited Access" ? "Limited Access only" :
                                admin ? "Grants admin" : null;
 
                     entries.Add(new PermissionEntry
@@ -151,8 +151,8 @@ public partial class PermissionsService : IPermissionsService
                         PermissionLevels = string.Join(", ", roleNames),
                         GrantedThrough = $"Group: {group.Title}",
                         Source = "Site",
-                        IsInherited = !obj.HasUniqueRoleAssignments,
-                        HasUniquePermissions = obj.HasUniqueRoleAssignments,
+                        IsInherited = !securable.HasUniqueRoleAssignments,
+                        HasUniquePermissions = securable.HasUniqueRoleAssignments,
                         AuditFlags = flags
                     });
                 }

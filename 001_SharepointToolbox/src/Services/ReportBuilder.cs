@@ -77,14 +77,14 @@ public static class ReportBuilder
 
     public static string Page(string title, ReportOptions? options, string body, string script = "")
     {
-        var header = options == null ? "" : "<dl>" + string.Concat(new[]
+        var header = options == null ? "" : "<dl>" + string.Concat(new (string Label, string? Value)[]
         {
             ("Tenant", options.TenantUrl), ("Profile", options.ProfileName), ("Administrator", options.AdminEmail),
             ("Operator", options.OperatorName), ("App", options.EntraAppName), ("App id", options.EntraAppId),
             ("Sign-in", options.AuthMethod), ("Certificate", options.CertificateThumbprint),
             ("Certificate expiry", options.CertificateExpiry?.ToString("u")), ("Scanned", options.ScannedUrl),
             ("Executed", options.ExecutedAt.ToString("u"))
-        }.Where(f => !string.IsNullOrEmpty(f.Item2)).Select(f => $"<dt>{f.Item1}</dt><dd>{Encode(f.Item2)}</dd>")) + "</dl>";
+        }.Where(f => !string.IsNullOrEmpty(f.Value)).Select(f => $"<dt>{f.Label}</dt><dd>{Encode(f.Value)}</dd>")) + "</dl>";
         return $$"""
             <!DOCTYPE html>
             <html lang="en">

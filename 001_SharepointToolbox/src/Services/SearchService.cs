@@ -133,14 +133,14 @@ public class SearchService : ISearchService
                 progress?.Report(new OperationProgress(
                     Current: index,
                     Total: total,
-                    Message: $"{LocalizationService.SearchProgress(index, total)}"));
+                    Message: LocalizationService.SearchProgress(index, total)));
             }
 
             return results;
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            throw new ApplicationException($"{LocalizationService.SearchError(ex.Message)}", ex);
+            throw new ApplicationException(LocalizationService.SearchError(ex.Message), ex);
         }
     }
 

@@ -28,11 +28,10 @@ public static class ExecuteQueryRetryHelper
             {
                 // Waits are 15, 30, 60, 120 and 240 seconds, so five retries can add up to 465
                 // seconds.
-                int wait = delaySeconds;
-                progress?.Report(OperationProgress.Indeterminate($"Throttled, waiting {wait}s before retry {attempt+1}/{maxRetries}..."));
+                progress?.Report(OperationProgress.Indeterminate($"Throttled, waiting {delaySeconds}s before retry {attempt+1}/{maxRetries}..."));
                 // The delay is not passed the token, so cancellation is noticed only at the next
                 // attempt.
-                await Task.Delay(wait * 1000);
+                await Task.Delay(delaySeconds * 1000);
                 delaySeconds *= 2; // exponential backoff
             }
         }

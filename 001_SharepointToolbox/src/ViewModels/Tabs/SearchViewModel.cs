@@ -93,11 +93,11 @@ public partial class SearchViewModel : FeatureViewModelBase
 
         // Each date filter applies only when its checkbox is ticked; otherwise it is sent as null,
         // whatever date the picker shows.
-        var until  = UseCreatedBefore  ? CreatedBefore  : (DateTime?)null;
-        var after  = UseCreatedAfter   ? CreatedAfter   : (DateTime?)null;
-        var mafter = UseModifiedAfter  ? ModifiedAfter  : (DateTime?)null;
-        var mbef   = UseModifiedBefore ? ModifiedBefore : (DateTime?)null;
-        var datesKql = SearchKqlBuilder.BuildDateOnlyKql(until, after, mafter, mbef);
+        var createdBefore  = UseCreatedBefore  ? CreatedBefore  : (DateTime?)null;
+        var createdAfter   = UseCreatedAfter   ? CreatedAfter   : (DateTime?)null;
+        var modifiedAfter  = UseModifiedAfter  ? ModifiedAfter  : (DateTime?)null;
+        var modifiedBefore = UseModifiedBefore ? ModifiedBefore : (DateTime?)null;
+        var datesKql = SearchKqlBuilder.BuildDateOnlyKql(createdBefore, createdAfter, modifiedAfter, modifiedBefore);
 
         var createdBy  = string.IsNullOrWhiteSpace(CreatedBy)  ? null : CreatedBy.Trim();
         var modifiedBy = string.IsNullOrWhiteSpace(ModifiedBy) ? null : ModifiedBy.Trim();
@@ -130,10 +130,10 @@ public partial class SearchViewModel : FeatureViewModelBase
                 AuthorsKql: authorsKql,
                 FilterExtensions: extList,
                 Library: Library,
-                CreatedAfter: after,
-                CreatedBefore: until,
-                ModifiedAfter: mafter,
-                ModifiedBefore: mbef,
+                CreatedAfter: createdAfter,
+                CreatedBefore: createdBefore,
+                ModifiedAfter: modifiedAfter,
+                ModifiedBefore: modifiedBefore,
                 CreatedBy: createdBy,
                 ModifiedBy: modifiedBy,
                 MaxResults: MaxResults);

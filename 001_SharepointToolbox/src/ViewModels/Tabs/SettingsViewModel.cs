@@ -46,10 +46,10 @@ public class SettingsViewModel : FeatureViewModelBase
 
     public async Task LoadAsync()
     {
-        var settings = new SettingsService();
-        var s = await settings.GetSettingsAsync();
+        var settingsService = new SettingsService();
+        var settings = await settingsService.GetSettingsAsync();
         // An unset data folder is shown as the folder it resolves to.
-        DataFolder = DataFolderResolver.Resolve(s.DataFolder);
+        DataFolder = DataFolderResolver.Resolve(settings.DataFolder);
     }
 
     /// <summary>

@@ -66,14 +66,14 @@ public partial class StorageViewModel : FeatureViewModelBase
         // run.
         var site = SiteUrl;
         var profile = CurrentProfile!;
-        var lib = PerLibrary;
+        var perLibrary = PerLibrary;
         var subsites = IncludeSubsites;
         // The storage service reads a depth of 0 as unlimited.
         var depth = IsMaxDepth ? 0 : FolderDepth;
 
         var root = await _storageService.ScanStorageAsync(
             profile, site,
-            lib, subsites, depth, progress, ct);
+            perLibrary, subsites, depth, progress, ct);
 
         // Results is cleared only after the scan returns, so a failed or cancelled scan keeps the
         // previous results. Only the root's children are shown.

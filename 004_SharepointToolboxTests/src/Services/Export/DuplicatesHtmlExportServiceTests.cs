@@ -35,8 +35,7 @@ public class DuplicatesHtmlExportServiceTests
     [Fact]
     public void BuildHtml_WithEmptyList_ReturnsValidHtml()
     {
-        // The cast picks the IReadOnlyList overload for an empty array.
-        var html = DuplicatesHtmlExportService.BuildHtml((IReadOnlyList<DuplicateGroup>)Array.Empty<DuplicateGroup>());
+        var html = DuplicatesHtmlExportService.BuildHtml(Array.Empty<DuplicateGroup>());
         Assert.Contains("<html", html);
         Assert.Contains("</html>", html);
     }

@@ -35,9 +35,8 @@ public class StorageHtmlExportServiceTests
     [Fact]
     public void BuildHtml_WithEmptyList_ReturnsValidHtml()
     {
-        // The cast selects the IReadOnlyList parameter for an empty array.
         var html = StorageHtmlExportService.BuildHtml(
-            (IReadOnlyList<StorageNode>)Array.Empty<StorageNode>(),
+            Array.Empty<StorageNode>(),
             "Empty Site",
             includeTreemap: false);
         Assert.Contains("<html", html);
