@@ -45,15 +45,15 @@ namespace System.Runtime.CompilerServices
       Inherited = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
-        public NullableAttribute(byte a)
+        public NullableAttribute(byte flag)
         {
             // The single-byte form applies one flag to the whole annotated type; the array form
             // stores per-position flags.
-            NullableFlags = new byte[] { a };
+            NullableFlags = new byte[] { flag };
         }
-        public NullableAttribute(byte[] a)
+        public NullableAttribute(byte[] flags)
         {
-            NullableFlags = a;
+            NullableFlags = flags;
         }
     }
 }

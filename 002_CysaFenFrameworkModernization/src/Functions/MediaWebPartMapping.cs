@@ -52,11 +52,11 @@ namespace CysaFen.Framework.Modernization.Functions
                 }
                 if (item != null)
                 {
-                    var contentType = GetMediaField(item, "ContentTypeId");
+                    var contentTypeId = GetMediaField(item, "ContentTypeId");
                     // Items whose content type ID starts with this prefix are treated as video
                     // document sets; other items are only accepted when taken from the page
                     // context.
-                    if (contentType.StartsWith("0x0120D520A808", StringComparison.OrdinalIgnoreCase))
+                    if (contentTypeId.StartsWith("0x0120D520A808", StringComparison.OrdinalIgnoreCase))
                     {
                         // Takes the first non-blank of user override, default encoding and
                         // external link, in that order; the set's embed code is used only when all

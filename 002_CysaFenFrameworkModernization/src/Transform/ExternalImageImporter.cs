@@ -46,7 +46,7 @@ namespace CysaFen.Framework.Modernization.Transform
             if (existing != null)
             {
                 importedAssets[key] = existing;
-                LogInfo($"Reusing external image asset '{existing}'.", "Content Transform", LogEntrySignificance.None);
+                LogInfo($"Reusing external image asset '{existing}'.", LogStrings.Heading_ContentTransform, LogEntrySignificance.None);
                 return existing;
             }
             var url = Endpoint("AddImageFromExternalUrl") + PageParameters() +
@@ -64,7 +64,7 @@ namespace CysaFen.Framework.Modernization.Transform
                 // search where the import landed.
                 assetFolder = result.Substring(0, result.LastIndexOf('/'));
                 importedAssets[key] = result;
-                LogInfo($"Imported external image asset '{result}'.", "Content Transform", LogEntrySignificance.None);
+                LogInfo($"Imported external image asset '{result}'.", LogStrings.Heading_ContentTransform, LogEntrySignificance.None);
                 return result;
             }
         }

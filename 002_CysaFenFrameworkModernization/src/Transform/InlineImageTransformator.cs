@@ -139,11 +139,10 @@ namespace CysaFen.Framework.Modernization.Transform
                         LogWarning("Removed a rich-text image with a missing, empty or whitespace-only src attribute in the source HTML. No image URL was available to migrate.", LogStrings.Heading_ContentTransform);
                         continue;
                     }
-                    Uri imageUrl;
                     // Relative sources are resolved against the source page. Only absolute HTTP(S)
                     // URLs without user information continue. In the external-only pass these are
                     // skipped silently, so the same image is not warned about twice.
-                    if (!Uri.TryCreate(sourcePageUrl, source, out imageUrl) ||
+                    if (!Uri.TryCreate(sourcePageUrl, source, out var imageUrl) ||
                         (imageUrl.Scheme != Uri.UriSchemeHttp && imageUrl.Scheme != Uri.UriSchemeHttps) ||
                         !string.IsNullOrEmpty(imageUrl.UserInfo))
                     {
@@ -195,7 +194,7 @@ namespace CysaFen.Framework.Modernization.Transform
                             {
                                 var natural = systemImageSizeLookup(imageUrl);
                                 options.Width = options.Height == null
-                                    ? (int?)natural.Width
+                                    ? natural.Width
                                     : ScaleDimension(options.Height.Value, natural.Width, natural.Height);
                                 options.Height = options.Height ?? natural.Height;
                                 // The pattern "is not > 0" also matches null, so a missing or
@@ -296,21 +295,21 @@ namespace CysaFen.Framework.Modernization.Transform
                 // preserved. Refuse to create that image rather than silently losing its size.
                 throw new InvalidDataException("The image width could not be determined to preserve its specified height.");
             }
-            var insertedWidth = options.Width != null;
-            var insertedPercentage = options.WidthPercentage != null;
+            var requestedWidth = options.Width != null;
+            var requestedPercentage = options.WidthPercentage != null;
             // The flags are captured before the call, because they record what the caller asked
             // for rather than what the SDK returns.
             var html = page.GetInlineImage(null, targetUrl, options);
             using (var fragment = parser.ParseDocument(html))
             {
-                var inlineImage = fragment.QuerySelector("div.imagePlugin") as IElement;
+                var inlineImage = fragment.QuerySelector("div.imagePlugin");
                 if (inlineImage == null)
                 {
                     throw new InvalidDataException("The SDK did not return a CK5 inline image.");
                 }
                 var converted = (IElement)inlineImage.Clone(true);
                 // Pixel widths that came without a percentage drop any percentage the SDK emitted.
-                if (insertedWidth && !insertedPercentage)
+                if (requestedWidth && !requestedPercentage)
                 {
                     // Explicit pixels remain the only requested size.
                     converted.RemoveAttribute("data-widthpercentage");
@@ -485,7 +484,7 @@ namespace CysaFen.Framework.Modernization.Transform
             var scaled = Math.Round(size * (double)naturalSize.Value / otherNaturalSize.Value);
             // Rounds to the nearest pixel. A result below 1 or beyond int range gives null, so the
             // caller treats the size as unknown instead of writing 0 or overflowing.
-            return scaled >= 1 && scaled <= int.MaxValue ? (int)scaled : (int?)null;
+            return scaled >= 1 && scaled <= int.MaxValue ? (int)scaled : null;
         }
 
         private static void NormalizeParents(IElement image)
@@ -500,8 +499,7 @@ namespace CysaFen.Framework.Modernization.Transform
             // no container qualifies, it stays the image's own parent and nothing is split.
             while (container != null && container != boundary)
             {
-                var tagName = container.TagName;
-                if (IsPhrasingContainer(tagName))
+                if (IsPhrasingContainer(container.TagName))
                 {
                     parent = container.ParentElement;
                 }
